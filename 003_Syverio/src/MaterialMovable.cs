@@ -1,0 +1,16 @@
+namespace Syverio
+{
+	public class MaterialMovable
+	{
+		/// <summary>
+		/// Shares the Material's MovableImpl, so it is only valid while that Material is
+		/// undisposed.
+		/// </summary>
+		internal MaterialMovable(global::Syverio.Material @managed)
+		{
+			this.movable = @managed.movable;
+		}
+
+		internal MaterialHandle.MovableImpl movable;
+	}
+}

@@ -1,0 +1,16 @@
+namespace Syverio
+{
+	public class MaterialTableMovable
+	{
+		/// <summary>
+		/// Shares the MaterialTable's MovableImpl, which becomes invalid when that table is
+		/// disposed.
+		/// </summary>
+		internal MaterialTableMovable(global::Syverio.MaterialTable @managed)
+		{
+			this.movable = @managed.movable;
+		}
+
+		internal MaterialTableHandle.MovableImpl movable;
+	}
+}

@@ -1,0 +1,15 @@
+namespace Syverio
+{
+	public class ObjectStateMovable
+	{
+		/// <summary>
+		/// Refers to the same MovableImpl as the ObjectState, so both see the same native lifetime.
+		/// </summary>
+		internal ObjectStateMovable(global::Syverio.ObjectState @managed)
+		{
+			this.movable = @managed.movable;
+		}
+
+		internal ObjectStateHandle.MovableImpl movable;
+	}
+}

@@ -1,0 +1,15 @@
+namespace Syverio
+{
+	public class TextDataMovable
+	{
+		/// <summary>
+		/// Refers to the TextData's own MovableImpl, not a copy of it.
+		/// </summary>
+		internal TextDataMovable(global::Syverio.TextData @managed)
+		{
+			this.movable = @managed.movable;
+		}
+
+		internal TextDataHandle.MovableImpl movable;
+	}
+}

@@ -1,0 +1,31 @@
+using SolidWorks.Interop.sldworks;
+using SolidWorks.Interop.swconst;
+
+namespace TorveRa
+{
+    public class DrawingEventHandler : DocumentEventHandler
+    {
+        DrawingDoc doc;
+
+        public DrawingEventHandler(ModelDoc2 modDoc, SwAddin addin)
+            : base(modDoc, addin)
+        {
+           
+            doc = (DrawingDoc)document;
+        }
+
+        /// <summary>
+        /// Detaches from the drawing on destroy; nothing else about the drawing is passed to the
+        /// addin.
+        /// </summary>
+        public int OnDestroy()
+        {
+            DetachEventHandlers(); 
+            return 0;
+        }
+        public int OnNewSelection()
+        {
+            return 0;
+        }
+    }
+}
