@@ -24,6 +24,48 @@ namespace TorveRa
             swAddin = addin;
         }
 
+        public override bool AttachEventHandlers()
+        {
+            doc.ActiveConfigChangeNotify += OnActiveConfigChangeNotify;
+            doc.ActiveConfigChangePostNotify += OnActiveConfigChangePostNotify;
+            doc.AddItemNotify += OnAddItemNotify;
+            doc.BodyVisibleChangeNotify += OnBodyVisibleChangeNotify;
+            doc.ComponentDisplayStateChangeNotify += OnComponentDisplayStateChangeNotify;
+            doc.ComponentMoveNotify2 += OnComponentMoveNotify2;
+            doc.ComponentStateChangeNotify2 += OnComponentStateChangeNotify2;
+            doc.ComponentVisualPropertiesChangeNotify += OnComponentVisualPropertiesChangeNotify;
+            doc.DeleteItemNotify += OnDeleteItemNotify;
+            doc.DestroyNotify2 += OnDestroyNotify2;
+            doc.InterferenceNotify += OnInterferenceNotify;
+            doc.NewSelectionNotify += OnNewSelectionNotify;
+            doc.RenameItemNotify += OnRenameItemNotify;
+            ConnectModelViews();
+            return true;
+        }
+
+        /// <summary>
+        /// Also forgets the document in the add-in, so a later resolve can attach it again.
+        /// </summary>
+        public override bool DetachEventHandlers()
+        {
+            doc.ActiveConfigChangeNotify -= OnActiveConfigChangeNotify;
+            doc.ActiveConfigChangePostNotify -= OnActiveConfigChangePostNotify;
+            doc.AddItemNotify -= OnAddItemNotify;
+            doc.BodyVisibleChangeNotify -= OnBodyVisibleChangeNotify;
+            doc.ComponentDisplayStateChangeNotify -= OnComponentDisplayStateChangeNotify;
+            doc.ComponentMoveNotify2 -= OnComponentMoveNotify2;
+            doc.ComponentStateChangeNotify2 -= OnComponentStateChangeNotify2;
+            doc.ComponentVisualPropertiesChangeNotify -= OnComponentVisualPropertiesChangeNotify;
+            doc.DeleteItemNotify -= OnDeleteItemNotify;
+            doc.DestroyNotify2 -= OnDestroyNotify2;
+            doc.InterferenceNotify -= OnInterferenceNotify;
+            doc.NewSelectionNotify -= OnNewSelectionNotify;
+            doc.RenameItemNotify -= OnRenameItemNotify;
+            DisconnectModelViews();
+            userAddin.OpenDocs.Remove(document);
+            return true;
+        }
+
         public int OnActiveConfigChangeNotify()
         {
             userAddin.AssemblyOnActiveConfigChange(); 

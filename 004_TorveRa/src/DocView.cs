@@ -20,6 +20,19 @@ namespace TorveRa
 
        }
        /// <summary>
+       /// The view's handlers only return 0, so nothing is subscribed.
+       /// </summary>
+       public bool AttachEventHandlers()
+       {
+           return true;
+       }
+
+       public bool DetachEventHandlers()
+       {
+           return true;
+       }
+
+       /// <summary>
        /// Only a full destroy gets past the check; other destroy types return 0 at once.
        /// </summary>
        public int OnDestroy(int destroyType)

@@ -14,6 +14,24 @@ namespace TorveRa
             doc = (DrawingDoc)document;
         }
 
+        public override bool AttachEventHandlers()
+        {
+            doc.DestroyNotify += OnDestroyNotify;
+            ConnectModelViews();
+            return true;
+        }
+
+        /// <summary>
+        /// Also forgets the document in the add-in, so a later resolve can attach it again.
+        /// </summary>
+        public override bool DetachEventHandlers()
+        {
+            doc.DestroyNotify -= OnDestroyNotify;
+            DisconnectModelViews();
+            userAddin.OpenDocs.Remove(document);
+            return true;
+        }
+
         /// <summary>
         /// Detaches from the drawing on destroy; nothing else about the drawing is passed to the
         /// addin.

@@ -17,6 +17,30 @@ namespace TorveRa
             doc = (PartDoc)document;
         }
 
+        public override bool AttachEventHandlers()
+        {
+            doc.BodyVisibleChangeNotify += OnBodyVisibleChangeNotify;
+            doc.DestroyNotify2 += OnDestroyNotify2;
+            doc.NewSelectionNotify += OnNewSelectionNotify;
+            doc.SketchSolveNotify += OnSketchSolveNotify;
+            ConnectModelViews();
+            return true;
+        }
+
+        /// <summary>
+        /// Also forgets the document in the add-in, so a later resolve can attach it again.
+        /// </summary>
+        public override bool DetachEventHandlers()
+        {
+            doc.BodyVisibleChangeNotify -= OnBodyVisibleChangeNotify;
+            doc.DestroyNotify2 -= OnDestroyNotify2;
+            doc.NewSelectionNotify -= OnNewSelectionNotify;
+            doc.SketchSolveNotify -= OnSketchSolveNotify;
+            DisconnectModelViews();
+            userAddin.OpenDocs.Remove(document);
+            return true;
+        }
+
         public int OnActiveConfigChangeNotify()
         {
             return 0;

@@ -331,6 +331,37 @@ namespace TorveRa
             }
         }
 
+        /// <summary>
+        /// The name of the document's length unit, spelled as GetUnitMeasureValue reads it.
+        /// </summary>
+        static string GetFullUnitName(IModelDoc2 swModel)
+        {
+            switch ((swLengthUnit_e)swModel.LengthUnit)
+            {
+                case swLengthUnit_e.swANGSTROM:
+                    return "angstroms";
+                case swLengthUnit_e.swNANOMETER:
+                    return "nanometers";
+                case swLengthUnit_e.swMICRON:
+                    return "microns";
+                case swLengthUnit_e.swMM:
+                    return "millimeters";
+                case swLengthUnit_e.swCM:
+                    return "centimeters";
+                case swLengthUnit_e.swUIN:
+                    return "microinches";
+                case swLengthUnit_e.swMIL:
+                    return "mils";
+                case swLengthUnit_e.swINCHES:
+                    return "inches";
+                case swLengthUnit_e.swFEET:
+                case swLengthUnit_e.swFEETINCHES:
+                    return "feet";
+                default:
+                    return "meters";
+            }
+        }
+
         float GetCurrentUnitMeasure(IModelDoc2 swModel)
         {
             string fullUnitName = GetFullUnitName(swModel);

@@ -324,9 +324,9 @@ namespace TorveRa.Math {
             // The id is used both as the returned key and as ref_id, so the two always match.
             ID id = DRAMENIX_Application.generate_id(dyn, name);
 
-            ID group = Syverio.Globals.MDSDK_STATIC_GROUP;
+            ID group = TorveRa.Globals.MDSDK_STATIC_GROUP;
             if (dyn) {
-                group = Syverio.Globals.MDSDK_DYNAMIC_GROUP;
+                group = TorveRa.Globals.MDSDK_DYNAMIC_GROUP;
             }
 
             string compPath = swComponent.Name2;

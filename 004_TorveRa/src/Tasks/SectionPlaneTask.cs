@@ -58,14 +58,14 @@ namespace TorveRa.Tasks
             switch (getStep())
             {
                 case -1: //Task inactive
-                    if (Status == SyverioTIMStatus.Inactive && condition)
+                    if (Status == SyverioTIMStatus.Active && condition)
                     {
                         setStep(0);
                     }                    
                     break;
 
                 case 0: //Wait for input (ready to start task)
-                    InputState state = DRAMENIX_Application.AppInstance.rightControllers[UserID];
+                    ControllerInfo state = DRAMENIX_Application.AppInstance.rightControllers[UserID];
                     if (state.trigger_click)
                     {
                         StartTask();

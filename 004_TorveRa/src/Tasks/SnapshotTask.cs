@@ -48,12 +48,12 @@ namespace TorveRa.Tasks
             switch (getStep())
             {
                 case -1: //Task inactive
-                    if (Status == SyverioTIMStatus.Inactive)
+                    if (Status == SyverioTIMStatus.Active)
                         setStep(0);
                     break;
 
                 case 0: //Wait for input (ready to start task)
-                    InputState state = DRAMENIX_Application.AppInstance.rightControllers[UserID];
+                    ControllerInfo state = DRAMENIX_Application.AppInstance.rightControllers[UserID];
 
                     if (state.trigger_click)
                     {

@@ -13,7 +13,7 @@ using Vector3d = Rhino.Geometry.Vector3d;
 namespace TorveRa.Tasks
 {
     /// <summary>
-    /// Impulse task: on any call while inactive it stops the first motion study of the active
+    /// Impulse task: on any call while active it stops the first motion study of the active
     /// document and then clears this user's current task.
     /// </summary>
     internal class StopAnimationTask : IMDSK_TASK
@@ -32,7 +32,7 @@ namespace TorveRa.Tasks
         public void ElaborateInput(bool condition)
         {
             // The condition argument is ignored; only Status gates the work.
-            if (Status == SyverioTIMStatus.Inactive)
+            if (Status == SyverioTIMStatus.Active)
             {
                 MotionStudyManager mangr = null;
                 MotionStudy stdy = null;
