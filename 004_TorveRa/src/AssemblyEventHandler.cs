@@ -33,6 +33,7 @@ namespace TorveRa
             doc.ComponentDisplayStateChangeNotify += OnComponentDisplayStateChangeNotify;
             doc.ComponentMoveNotify2 += OnComponentMoveNotify2;
             doc.ComponentStateChangeNotify2 += OnComponentStateChangeNotify2;
+            doc.ComponentStateChangeNotify += OnComponentStateChangeNotify;
             doc.ComponentVisualPropertiesChangeNotify += OnComponentVisualPropertiesChangeNotify;
             doc.DeleteItemNotify += OnDeleteItemNotify;
             doc.DestroyNotify2 += OnDestroyNotify2;
@@ -55,6 +56,7 @@ namespace TorveRa
             doc.ComponentDisplayStateChangeNotify -= OnComponentDisplayStateChangeNotify;
             doc.ComponentMoveNotify2 -= OnComponentMoveNotify2;
             doc.ComponentStateChangeNotify2 -= OnComponentStateChangeNotify2;
+            doc.ComponentStateChangeNotify -= OnComponentStateChangeNotify;
             doc.ComponentVisualPropertiesChangeNotify -= OnComponentVisualPropertiesChangeNotify;
             doc.DeleteItemNotify -= OnDeleteItemNotify;
             doc.DestroyNotify2 -= OnDestroyNotify2;

@@ -16,7 +16,7 @@ namespace TorveRa
 
         public override bool AttachEventHandlers()
         {
-            doc.DestroyNotify += OnDestroyNotify;
+            doc.DestroyNotify += OnDestroy;
             ConnectModelViews();
             return true;
         }
@@ -26,7 +26,7 @@ namespace TorveRa
         /// </summary>
         public override bool DetachEventHandlers()
         {
-            doc.DestroyNotify -= OnDestroyNotify;
+            doc.DestroyNotify -= OnDestroy;
             DisconnectModelViews();
             userAddin.OpenDocs.Remove(document);
             return true;

@@ -4,6 +4,7 @@ using System.Linq;
 using Syverio;
 using TorveRa.Math;
 using Rhino.Geometry;
+using Transform = Rhino.Geometry.Transform;
 using Rhino;
 
 namespace TorveRa

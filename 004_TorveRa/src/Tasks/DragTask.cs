@@ -1,5 +1,6 @@
 using Syverio;
 using Rhino.Geometry;
+using Transform = Rhino.Geometry.Transform;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
 
