@@ -1,6 +1,6 @@
 namespace Syverio
 {
-	public class ViewerInterfaceManager
+	public partial class ViewerInterfaceManager
 	{
 		/// <summary>
 		/// Stops the native viewer service process-wide; it does not dispose any ViewerInterface

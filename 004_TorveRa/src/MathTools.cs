@@ -45,25 +45,25 @@ namespace TorveRa
 			// yaw; roll is pinned to 0 and yaw takes the whole angle.
 			if (AreEqual(transform.M02,-1))
 			{
-				pitch = -Math.PI / 2;
+				pitch = -System.Math.PI / 2;
 				roll = 0;
-				yaw = -roll - Math.Atan2(transform.M10, transform.M20);
+				yaw = -roll - System.Math.Atan2(transform.M10, transform.M20);
 			}
 			else if (AreEqual(transform.M02,1))
 			{
-				pitch = Math.PI / 2;
+				pitch = System.Math.PI / 2;
 				roll = 0;
-				yaw = roll - Math.Atan2(-transform.M10, -transform.M20);
+				yaw = roll - System.Math.Atan2(-transform.M10, -transform.M20);
 			}
 			else
 			{
-				yaw = -Math.Atan2(transform.M12, transform.M22);
+				yaw = -System.Math.Atan2(transform.M12, transform.M22);
 				// Asin gives pitch in [-pi/2, pi/2]. A value that drifts just past 1 without
 				// falling inside Eps returns NaN, which the check below turns into 0.
-				pitch = Math.Asin(transform.M02);
+				pitch = System.Math.Asin(transform.M02);
 				// Dividing by cos(pitch) keeps the signs of both Atan2 arguments right. It is
 				// nonzero here because the near-vertical cases were split off above.
-				roll = -Math.Atan2(transform.M01 / Math.Cos(pitch), transform.M00 / Math.Cos(pitch));
+				roll = -System.Math.Atan2(transform.M01 / System.Math.Cos(pitch), transform.M00 / System.Math.Cos(pitch));
 			}
 			var final = new Dramenix.Vector3() { x = (float)yaw, y = (float)pitch, z = (float)roll };
 			CheckAndUpdateVector3ForNaN(final);
@@ -94,7 +94,7 @@ namespace TorveRa
 		/// </summary>
 		static bool AreEqual(double d1, double d2)
 		{
-			return Math.Abs(d1 - d2) <= Eps;
+			return System.Math.Abs(d1 - d2) <= Eps;
 		}
 
 		/// <summary>
@@ -110,21 +110,21 @@ namespace TorveRa
 			double roll;
 			if (AreEqual(arrayData[6],-1))
 			{
-				pitch = -Math.PI / 2;
+				pitch = -System.Math.PI / 2;
 				roll = 0;
-				yaw = -roll - Math.Atan2(arrayData[1], arrayData[2]);
+				yaw = -roll - System.Math.Atan2(arrayData[1], arrayData[2]);
 			}
 			else if (AreEqual(arrayData[6],1))
 			{
-				pitch = Math.PI / 2;
+				pitch = System.Math.PI / 2;
 				roll = 0;
-				yaw = roll - Math.Atan2(-arrayData[1], -arrayData[2]);
+				yaw = roll - System.Math.Atan2(-arrayData[1], -arrayData[2]);
 			}
 			else
 			{
-				yaw = -Math.Atan2(arrayData[7], arrayData[8]);
-				pitch = Math.Asin(arrayData[6]);
-				roll = -Math.Atan2(arrayData[3] / Math.Cos(pitch), arrayData[0] / Math.Cos(pitch));
+				yaw = -System.Math.Atan2(arrayData[7], arrayData[8]);
+				pitch = System.Math.Asin(arrayData[6]);
+				roll = -System.Math.Atan2(arrayData[3] / System.Math.Cos(pitch), arrayData[0] / System.Math.Cos(pitch));
 			}
 
 

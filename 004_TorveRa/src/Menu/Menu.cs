@@ -171,7 +171,7 @@ namespace TorveRa.Menu
             attribs.overlay = false;
             attribs.transform = new Syverio.Transform() {
                 rotation = new Syverio.Vector3() {
-                    x = (float)-Math.PI / 2.0f,
+                    x = (float)-System.Math.PI / 2.0f,
                     y = 0.0f,
                     z = (float)0.0
                 },
@@ -713,8 +713,8 @@ namespace TorveRa.Menu
                     // Floor maps local coordinates to cells. X = x_offset + 0.045 gives m = 1, and
                     // points left of or below the origin give negative indices, which Select and
                     // Grab ignore.
-                    m_hover = (int)Math.Floor((point.X - x_offset) / icon_size);
-                    n_hover = (int)Math.Floor((point.Z - z_offset) / icon_size);
+                    m_hover = (int)System.Math.Floor((point.X - x_offset) / icon_size);
+                    n_hover = (int)System.Math.Floor((point.Z - z_offset) / icon_size);
                     HighlightTask(n_hover, m_hover);
                     HighlightStatus(n_hover, m_hover);
                     HighlightSlider(n_hover, point.X);

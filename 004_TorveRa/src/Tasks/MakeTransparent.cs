@@ -22,7 +22,7 @@ namespace TorveRa.Tasks
             // The slider is quantized into steps of 0.05. For example, 0.52 and 0.53 both round to
             // 10 and 11, so they differ, while 0.51 and 0.52 both round to 10. last_input starts
             // at 0, so an input that rounds to 0 is never sent first.
-            int input_int = (int)Math.Round(input * 20);
+            int input_int = (int)System.Math.Round(input * 20);
             if (last_input != input_int) {
                 last_input = input_int;
                 return true;
