@@ -77,6 +77,9 @@ namespace TorveRa
             // A new empty list replaces the old one, so init must run again before any code
             // indexes current_tims by user.
             current_tims = new List<IMDSK_TASK>();
+            // CreateUI appends one controller per user, so a later session must start from empty lists.
+            leftControllers.Clear();
+            rightControllers.Clear();
         }
 
         public ViewerInterface GetClientContext()
