@@ -17,6 +17,13 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>net48 lacks this attribute; the compiler only needs its name.</summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    sealed class ModuleInitializerAttribute : Attribute { }
+}
+
 namespace Tests
 {
     /// <summary>
@@ -28,9 +35,12 @@ namespace Tests
         static Control invoker;
         public static readonly string Home = Path.Combine(Path.GetTempPath(), "torvera-tests-" + Process.GetCurrentProcess().Id);
 
+        /// <summary>Runs when the test assembly loads, before any test can write LAN settings into the real profile.</summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void UseTemporaryProfile() => Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Home);
+
         static Ui()
         {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Home);
             var ready = new ManualResetEventSlim();
             Control control = null;
             var thread = new Thread(() =>

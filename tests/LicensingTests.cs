@@ -47,7 +47,6 @@ namespace Tests
         [Fact]
         public void LanSettingsAreKeptInTheSettingsFileAndReadAfresh()
         {
-            Assert.NotNull(Ui.Home); // the profile (XDG_CONFIG_HOME) is the test run's own
             string path = Licensing.LanSettingsPath;
             Assert.StartsWith(Ui.Home, path);
             try

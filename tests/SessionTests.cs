@@ -38,7 +38,6 @@ namespace Tests
         /// <summary>LAN settings; a remote is "name@address", inactive when it starts with '!'.</summary>
         internal static void Lan(bool local, string localName, params string[] remotes)
         {
-            _ = Ui.Home; // the settings folder is the test one only once Ui is set up
             var s = new LANSettings { use_local_viewer = local, local_name = localName };
             for (int i = 0; i < remotes.Length; i++)
             {
