@@ -6,6 +6,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
@@ -134,6 +135,17 @@ namespace Tests
             });
             Assert.True(Ui.WaitFor(() => Session != null && (Scene.Log.Any(l => l.StartsWith("runtime settings")) || Ui.MessageBoxTextHere() != null || Session.IsDisposed), 40));
             return this;
+        }
+
+        /// <summary>Starts the viewer stand-in on the port and waits until it reports it (it listens right after).</summary>
+        public static Process StartViewer(int port)
+        {
+            string exe = Path.Combine(Path.GetDirectoryName(typeof(SwAddin).Assembly.Location), "../Viewer/SyverioViewer.exe");
+            var viewer = Process.Start(new ProcessStartInfo(exe, $"--port={port} --wait=30") { UseShellExecute = false, RedirectStandardOutput = true });
+            var first = Task.Run(() => viewer.StandardOutput.ReadLine());
+            Assert.True(first.Wait(TimeSpan.FromSeconds(20)));
+            Assert.StartsWith($"SyverioViewer: port {port}", first.Result);
+            return viewer;
         }
 
         public bool Running => Ui.Run(() => Application.OpenForms.OfType<SyverioApp>().Any());

@@ -25,17 +25,6 @@ namespace Tests
             return port;
         }
 
-        /// <summary>Starts the viewer stand-in on the port and waits until it reports it (it listens right after).</summary>
-        static Process StartViewer(int port)
-        {
-            string exe = Path.Combine(Path.GetDirectoryName(typeof(SwAddin).Assembly.Location), "../Viewer/SyverioViewer.exe");
-            var viewer = Process.Start(new ProcessStartInfo(exe, $"--port={port} --wait=30") { UseShellExecute = false, RedirectStandardOutput = true });
-            var first = Task.Run(() => viewer.StandardOutput.ReadLine());
-            Assert.True(first.Wait(TimeSpan.FromSeconds(20)));
-            Assert.StartsWith($"SyverioViewer: port {port}", first.Result);
-            return viewer;
-        }
-
         static void Stop(ViewerInterface vi, Process viewer)
         {
             vi.Dispose();
@@ -65,7 +54,7 @@ namespace Tests
         public void ObjectsAreCreatedUpdatedOnlyInTheFieldsSetAndDestroyedAloneOrByGroup()
         {
             int port = FreePort();
-            var viewer = StartViewer(port);
+            var viewer = Host.StartViewer(port);
             var (vi, errors) = ViewerInterfaceManager.Start(Client, new[] { "127.0.0.1:" + port }, TimeSpan.FromSeconds(10));
             try
             {
@@ -109,7 +98,7 @@ namespace Tests
             Environment.SetEnvironmentVariable("SYVERIO_HEADSET_MODEL", "Test Headset 9");
             Environment.SetEnvironmentVariable("SYVERIO_CONTROLLER_FRAMES", null);
             int port = FreePort(), nobody = FreePort();
-            var viewer = StartViewer(port);
+            var viewer = Host.StartViewer(port);
             string dead = "127.0.0.1:" + nobody;
             var (vi, errors) = ViewerInterfaceManager.Start(Client, new[] { "127.0.0.1:" + port, dead }, TimeSpan.FromSeconds(5));
             try

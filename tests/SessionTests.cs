@@ -30,9 +30,6 @@ namespace Tests
         static string Text(SceneObject o) => ((Bag)o.Data).Get<string>("text");
         static void SelectRed(Host host) => host.Doc.Extension.SelectByID2("", "COMPONENT", 0, 0, 0, false, 0, null, 0);
 
-        static Process Viewer(int port) => Process.Start(new ProcessStartInfo(
-            Path.Combine(Path.GetDirectoryName(typeof(SyverioApp).Assembly.Location), "../Viewer/SyverioViewer.exe"), $"--port={port}") { UseShellExecute = false });
-
         static void Kill(Process p) { try { p.Kill(); } catch (Exception) { } }
 
         /// <summary>LAN settings; a remote is "name@address", inactive when it starts with '!'.</summary>
@@ -83,7 +80,7 @@ namespace Tests
         [Fact]
         public void MultiUserSessionLinksTheLanUsers()
         {
-            var remote = Viewer(8090);
+            var remote = Host.StartViewer(8090);
             try
             {
                 Lan(true, "", "Bob@127.0.0.1:8090", "!Eve@127.0.0.1:8099");
@@ -108,7 +105,7 @@ namespace Tests
         [Fact]
         public void UnrealSessionSendsMaterialsAndSyncsPlacementOnly()
         {
-            var viewer = Viewer(8089);
+            var viewer = Host.StartViewer(8089);
             try
             {
                 using (var host = new Host().Start(SyverioMode.unreal))
