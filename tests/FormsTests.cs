@@ -31,6 +31,7 @@ namespace Tests
                 Assert.Equal(Licensing.VersionInfo(), Ui.Run(() => C(tools, "lblVersion").Text));
                 Assert.Equal("Sep 24 2021  13:37:49  7dda0939 2021.2.6", Ui.Run(() => C(tools, "lblBuild").Text));
                 Assert.Equal("Production", Ui.Run(() => C(tools, "lblRelease").Text));
+                Assert.Equal(("", "Inactive"), Ui.Run(() => (C(tools, "lblEmail").Text, C(tools, "lblSubscription").Text)));
 
                 var eula = ClickAndWait<frmEULA>(tools, "btnEULA", f => f is frmEULA && f.Visible);
                 string eulaFile = Path.Combine(Path.GetDirectoryName(typeof(SwAddin).Assembly.Location), "EULA.txt");

@@ -77,19 +77,23 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void MultiUserSessionLinksTheLanUsers()
+        /// <summary>Without the local viewer the remotes alone are the users, and the session keeps running.</summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void MultiUserSessionLinksTheLanUsers(bool local)
         {
-            var remote = Host.StartViewer(8090);
+            var remotes = (local ? new[] { 8090 } : new[] { 8090, 8091 }).Select(Host.StartViewer).ToList();
             try
             {
-                Lan(true, "", "Bob@127.0.0.1:8090", "!Eve@127.0.0.1:8099");
+                Lan(local, "", "Bob@127.0.0.1:8090", local ? "!Eve@127.0.0.1:8099" : "Cy@127.0.0.1:8091");
+                var users = local ? new[] { "admin 8088", "Bob 8090" } : new[] { "Bob 8090", "Cy 8091" };
                 using (var host = new Host().Start(SyverioMode.multiuser))
                 {
-                    Assert.Equal(new[] { "link user 0 127.0.0.1:8088", "link user 1 127.0.0.1:8090" }, Log().Where(l => l.StartsWith("link")));
+                    Assert.Equal(users.Select((u, i) => $"link user {i} 127.0.0.1:{u.Split(' ')[1]}"), Log().Where(l => l.StartsWith("link")));
                     Assert.Equal(new uint[] { 0, 1 }, Scene.Configurations.Keys.OrderBy(u => u));
                     Assert.Equal(4, Scene.Objects.Count(o => o.Kind == "sphere"));
-                    Assert.Equal(new[] { "admin 0 (1,1,1,1)", "Bob 1 (1,0,0,1)" }, Scene.Objects.Where(o => o.Kind == "text" && o.Get<bool>("overlay"))
+                    Assert.Equal(new[] { users[0].Split(' ')[0] + " 0 (1,1,1,1)", users[1].Split(' ')[0] + " 1 (1,0,0,1)" }, Scene.Objects.Where(o => o.Kind == "text" && o.Get<bool>("overlay"))
                         .Select(o => $"{Text(o)} {o.Get<TransformRefSys>("refsys").user_idx} {o.Get<Color>("color")}"));
                     // each tick hands every user's pose back with SetStatus, which replaces the viewer's world entry
                     var link = ((IList)typeof(Link).GetField("open", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[0];
@@ -97,9 +101,12 @@ namespace Tests
                     var mark = new Xf();
                     Ui.Run(() => world[1] = mark);
                     Assert.True(Ui.WaitFor(() => world[1] != mark, 3));
+                    Ui.Run(() => host.Green.Transform2 = new MathTransform(0.3, 0.2, 0));
+                    Assert.True(Ui.WaitFor(() => Y("Green-1") == 0.2f, 5));
+                    Assert.True(host.Running);
                 }
             }
-            finally { Licensing.SetLanSettings(new LANSettings()); Kill(remote); }
+            finally { Licensing.SetLanSettings(new LANSettings()); remotes.ForEach(Kill); }
         }
 
         [Fact]

@@ -26,6 +26,9 @@ namespace TorveRa
         public ISldWorks SwApp { get { return iSwApp; } }
         public Hashtable OpenDocs { get { return openDocs; } }
 
+        // Whether the last licence check succeeded; the Tools window shows it.
+        bool licensed;
+
         /// <summary>
         /// The running session is the open SyverioApp window, or null when none is open.
         /// </summary>
@@ -76,7 +79,10 @@ namespace TorveRa
         public void ShowTools()
         {
             RevulyticsHelper.TextEvent("command", "Tools", "");
-            new frmTools().Show();
+            var tools = new frmTools();
+            tools.EmailAddress = Licensing.GetUserEmail();
+            tools.SubscriptionStatus = licensed ? frmTools.ESubscriptionStatus.Active : frmTools.ESubscriptionStatus.Inactive;
+            tools.Show();
         }
 
         /// <summary>
@@ -92,10 +98,11 @@ namespace TorveRa
 
             string allMessages = "";
             (var result, var features) = Licensing.CheckLicense(
-                () => LicensingUI.GetLoginInfo((IWin32Window)null),
+                () => LicensingUI.GetLoginInfo((System.Windows.Window)null),
                 requests => LicensingUI.GetLicenseRequestInfo(requests),
                 msg => allMessages += msg + Environment.NewLine);
-            if (!LicenseUtils.Success(result))
+            licensed = LicenseUtils.Success(result);
+            if (!licensed)
             {
                 MessageBox.Show(allMessages, "Syverio", MessageBoxButtons.OK);
                 return;

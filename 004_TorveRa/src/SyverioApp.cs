@@ -205,11 +205,13 @@ namespace TorveRa
             {
                 case SyverioMode.singleuser:
                     DRAMENIX_Application.AppInstance.StartViewerProcess();
+                    startedLocalViewer = true;
                     break;
                 case SyverioMode.multiuser:
                     if (Syverio.Licensing.GetLanSettings().use_local_viewer)
                     {
                         DRAMENIX_Application.AppInstance.StartViewerProcess();
+                        startedLocalViewer = true;
                     }
                     break;
                 case SyverioMode.unreal:
@@ -553,11 +555,11 @@ namespace TorveRa
                 }
 
                 // The session ends when there is no active document, no client context, or
-                // (outside Unreal mode) the viewer has closed. Close raises FormClosed, which also
-                // calls StopSyverio, so StopSyverio runs twice on this path.
+                // the local viewer this session started has closed. Close raises FormClosed, which
+                // also calls StopSyverio, so StopSyverio runs twice on this path.
                 if (DRAMENIX_Application.AppInstance.GetSwApp().IActiveDoc2 == null
                     || DRAMENIX_Application.AppInstance.ClientContext == null
-                    || (!DRAMENIX_Application.AppInstance.isUnreal && DRAMENIX_Application.AppInstance.GetViewerClosed())
+                    || (startedLocalViewer && DRAMENIX_Application.AppInstance.GetViewerClosed())
                     )
                 {
                     this.Close();
@@ -793,6 +795,8 @@ namespace TorveRa
         private const byte FAMILY_CAD = 1;
 
         private SyverioMode DramenixMode;
+        // Set when this session starts the local viewer; only then does the viewer closing end it.
+        private bool startedLocalViewer;
 
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.Timer MainLoop;
