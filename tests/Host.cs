@@ -5,6 +5,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -148,7 +150,8 @@ namespace Tests
             return viewer;
         }
 
-        public bool Running => Ui.Run(() => Application.OpenForms.OfType<SyverioApp>().Any());
+        /// <summary>Mono keeps a form closed during its own Load in OpenForms, disposed.</summary>
+        public bool Running => Ui.Run(() => Application.OpenForms.OfType<SyverioApp>().Any(f => !f.IsDisposed));
 
         public void Dispose()
         {
@@ -157,8 +160,10 @@ namespace Tests
                 foreach (var form in Application.OpenForms.Cast<Form>().ToList()) form.Close();
                 App.UnloadAddIn();
             });
-            Ui.WaitFor(() => !Application.OpenForms.OfType<SyverioApp>().Any());
+            Ui.WaitFor(() => !Application.OpenForms.OfType<SyverioApp>().Any(f => !f.IsDisposed));
             SyverioApp.StopSyverio();
+            // the next session's local viewer listens on the same port, so this one's must be gone
+            Ui.WaitFor(() => { try { var port = new TcpListener(IPAddress.Loopback, 8088); port.Start(); port.Stop(); return true; } catch (SocketException) { return false; } }, 10);
         }
     }
 }

@@ -30,9 +30,10 @@ namespace TorveRa
         bool licensed;
 
         /// <summary>
-        /// The running session is the open SyverioApp window, or null when none is open.
+        /// The running session is the open SyverioApp window, or null when none is open. Mono keeps
+        /// a window closed during its own Load in OpenForms, disposed, so disposed ones are skipped.
         /// </summary>
-        SyverioApp Session { get { return Application.OpenForms.OfType<SyverioApp>().FirstOrDefault(); } }
+        SyverioApp Session { get { return Application.OpenForms.OfType<SyverioApp>().FirstOrDefault(f => !f.IsDisposed); } }
 
         #endregion
 
