@@ -151,7 +151,9 @@ namespace Tests
         }
 
         /// <summary>Mono keeps a form closed during its own Load in OpenForms, disposed.</summary>
-        public bool Running => Ui.Run(() => Application.OpenForms.OfType<SyverioApp>().Any(f => !f.IsDisposed));
+        static bool SessionOpen() => Application.OpenForms.OfType<SyverioApp>().Any(f => !f.IsDisposed);
+
+        public bool Running => Ui.Run(SessionOpen);
 
         public void Dispose()
         {
@@ -160,7 +162,7 @@ namespace Tests
                 foreach (var form in Application.OpenForms.Cast<Form>().ToList()) form.Close();
                 App.UnloadAddIn();
             });
-            Ui.WaitFor(() => !Application.OpenForms.OfType<SyverioApp>().Any(f => !f.IsDisposed));
+            Ui.WaitFor(() => !SessionOpen());
             SyverioApp.StopSyverio();
             // the next session's local viewer listens on the same port, so this one's must be gone
             Ui.WaitFor(() => { try { var port = new TcpListener(IPAddress.Loopback, 8088); port.Start(); port.Stop(); return true; } catch (SocketException) { return false; } }, 10);
