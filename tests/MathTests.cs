@@ -103,5 +103,28 @@ namespace Tests
                 Assert.Null(db.SelectByPos(new Point3d(0, 1, 0)));
             });
         }
+
+        [Fact]
+        public void AReplacedOrEmptiedEntryIsNoLongerPicked()
+        {
+            WithDatabase(asm =>
+            {
+                var db = ObjectDatabase.Instance;
+                Add(asm, "Red-1", 0);
+                var moved = Add(asm, "Red-1", 0.5);
+                Assert.Null(db.SelectByPos(new Point3d(0, 0, 0)));
+                Assert.Same(moved, db.SelectByPos(new Point3d(0.5, 0, 0)));
+                db.Empty();
+                Assert.Null(db.SelectByPos(new Point3d(0.5, 0, 0)));
+            });
+        }
+
+        [Fact]
+        public void BoxMeshesAreClosed()
+        {
+            var box = new BoundingBox(0, 0, 0, 1, 2, 3);
+            Assert.True(Helper.GetRhinoMeshFromBox(box).IsClosed);
+            Assert.True(ExtendedViewer.GetRhinoMeshFormBox(box).IsClosed);
+        }
     }
 }

@@ -1,10 +1,13 @@
 // Job 25: the SDK's public calls the add-in makes, through 003's API, linked to a viewer process the test starts.
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using Mesh = Rhino.Geometry.Mesh;
+using Point3d = Rhino.Geometry.Point3d;
 using Syverio;
 using SyverioCore;
 using TorveRa;
@@ -88,6 +91,34 @@ namespace Tests
             }
             finally
             {
+                Stop(vi, viewer);
+            }
+        }
+
+        [Fact]
+        public void TheAddinSendsAQuadAsTwoTrianglesAndLeavesOutAPolylineOfOnePoint()
+        {
+            int port = FreePort();
+            var viewer = Host.StartViewer(port);
+            var (vi, errors) = ViewerInterfaceManager.Start(Client, new[] { "127.0.0.1:" + port }, TimeSpan.FromSeconds(10));
+            DRAMENIX_Application.AppInstance.ClientContext = vi;
+            try
+            {
+                var quad = new Mesh();
+                quad.Vertices.Add(0, 0, 0); quad.Vertices.Add(1, 0, 0); quad.Vertices.Add(1, 1, 0); quad.Vertices.Add(0, 1, 0);
+                quad.Faces.AddFace(0, 1, 2, 3);
+                quad.Normals.ComputeNormals();
+                var mesh = ExtendedViewer.CreateMesh(quad, new ObjAttributes(false));
+                Assert.Equal(new uint[] { 0, 1, 2, 0, 2, 3 }, ((Bag)Scene.Find(mesh).Data).Get<List<uint>>("idx"));
+
+                var point = new Point3d(0, 0, 0);
+                var lines = new List<List<Point3d>> { new List<Point3d> { point }, new List<Point3d> { point, new Point3d(1, 0, 0) } };
+                var aggregate = ExtendedViewer.CreatePolyLines(lines, new ObjAttributes(false));
+                Assert.Single(((Bag)Scene.Find(aggregate).Data).Get<List<Bag>>("parts"));
+            }
+            finally
+            {
+                DRAMENIX_Application.AppInstance.ClientContext = null;
                 Stop(vi, viewer);
             }
         }

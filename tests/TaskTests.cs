@@ -113,6 +113,11 @@ namespace Tests
                 Assert.True(Ui.WaitFor(() => study.IsPlaying));
                 Then(Pick(3, 1));
                 Assert.True(Ui.WaitFor(() => !study.IsPlaying));
+                Assert.False(Ui.Run(() =>
+                {
+                    host.App.CloseDoc(host.Doc);
+                    return new TorveRa.Tasks.PlayAnimationTask(0).PreconditionsMet() || new TorveRa.Tasks.StopAnimationTask(0).PreconditionsMet();
+                }));
             }
         }
 

@@ -150,12 +150,12 @@ namespace TorveRa
         public void StopViewerProcess()
         {
             // CloseMainWindow only asks the viewer to exit and Close only releases the handle; the
-            // process is not killed, and the field is cleared either way.
+            // process is not killed, and the handle is released and the field cleared either way.
             if (!GetViewerClosed())
             {
                 ViewerProcess.CloseMainWindow();
-                ViewerProcess.Close();
             }
+            ViewerProcess?.Close();
             ViewerProcess = null;
         }
 

@@ -34,13 +34,18 @@ namespace TorveRa
 				}
 			}
 
-			// Only A, B and C are sent, so a quad face contributes just its first triangle and the
-			// fourth corner D is dropped.
+			// A quad face A B C D is sent as the two triangles A B C and A C D.
 			for (int faceIndex = 0; faceIndex < mesh.Faces.Count; faceIndex++)
 			{
 				data.idx += (uint)mesh.Faces[faceIndex].A;
 				data.idx += (uint)mesh.Faces[faceIndex].B;
 				data.idx += (uint)mesh.Faces[faceIndex].C;
+				if (mesh.Faces[faceIndex].IsQuad)
+				{
+					data.idx += (uint)mesh.Faces[faceIndex].A;
+					data.idx += (uint)mesh.Faces[faceIndex].C;
+					data.idx += (uint)mesh.Faces[faceIndex].D;
+				}
 			}
 
 			return data;
@@ -146,9 +151,9 @@ namespace TorveRa
 			Syverio.MultiData mm = new Syverio.MultiData();
 			foreach (var line in polyLines)
 			{
-				// PolylineToRmv returns null for fewer than two points, so a short line here
-				// throws on Move.
-				mm.add(PolylineToRmv(line).Move(), TorveRa.Math.Helper.CreateObjectState(new Syverio.Color{r=1, g=1, b=1, a = 1}).Move());
+				// PolylineToRmv returns null for fewer than two points; such a line is left out.
+				if (line.Count >= 2)
+					mm.add(PolylineToRmv(line).Move(), TorveRa.Math.Helper.CreateObjectState(new Syverio.Color{r=1, g=1, b=1, a = 1}).Move());
 			}
 			if (mm == null)
 			{
@@ -229,10 +234,10 @@ namespace TorveRa
 
 			mesh.Faces.AddFace(0, 1, 2);
 			mesh.Faces.AddFace(2, 3, 0);
-			mesh.Faces.AddFace(1, 2, 5);
-			mesh.Faces.AddFace(5, 6, 1);
-			mesh.Faces.AddFace(2, 3, 6);
-			mesh.Faces.AddFace(6, 7, 2);
+			mesh.Faces.AddFace(1, 2, 6);
+			mesh.Faces.AddFace(6, 5, 1);
+			mesh.Faces.AddFace(2, 3, 7);
+			mesh.Faces.AddFace(7, 6, 2);
 			mesh.Faces.AddFace(3, 0, 4);
 			mesh.Faces.AddFace(4, 7, 3);
 			mesh.Faces.AddFace(0, 1, 5);

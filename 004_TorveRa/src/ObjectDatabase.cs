@@ -53,6 +53,10 @@ namespace TorveRa
         {
             ObjFeatures obj = new ObjFeatures(tmpid, selid, cmp, bbox, tree);
 
+            // An earlier entry with the same Name2 leaves the tree as it leaves the dictionary.
+            if (Database.ContainsKey(cmp.Name2))
+                Searchtree.RemoveEntry(Database[cmp.Name2]);
+
             // add to spatial search
             obj.Id_in_tree = Searchtree.InsertEntry(obj);
 
@@ -111,11 +115,14 @@ namespace TorveRa
         public void Empty()
         {
             Database.Clear();
+            Searchtree = new SpatialSearchAssembly();
+            dbBbox = BoundingBox.Empty;
         }
 
         public IComponent2 SelectByPos(Point3d position)
         {
-            List<int> rtreeIDs = Searchtree.GetClosestComponent(position.X, position.Y, position.Z);
+            // An empty tree's search fails and gives null: no candidate.
+            List<int> rtreeIDs = Searchtree.GetClosestComponent(position.X, position.Y, position.Z) ?? new List<int>();
 
             IComponent2 closestComp = null;
             // A candidate whose distance is 10000 or more is never chosen. If no candidate

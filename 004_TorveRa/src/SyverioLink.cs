@@ -1049,6 +1049,7 @@ namespace TorveRa
                 var components = TraverseComponents(swRootComponent).ToList();
 
                 number_of_components = components.Count();
+                progress = percentage_now = 0;
                 percentagetext = CreatePercentageText(0);
                 //starts batching for faster update (equivalent to beginning a transaction in a database)
                 DRAMENIX_Application.AppInstance.ClientContext.StartBatching(TimeSpan.FromMilliseconds(2000), false, (uint)number_of_components);

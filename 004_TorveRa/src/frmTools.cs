@@ -72,6 +72,7 @@ namespace TorveRa
             if(!EULAWindow.Visible){
                 EULAWindow.ShowDialog (this);
             }
+            EULAWindow.Dispose();
         }
         
         private void LANbutton_Click(object sender, System.EventArgs e)
@@ -80,6 +81,7 @@ namespace TorveRa
             if(!LANWindow.Visible){
                 LANWindow.ShowDialog(this);
             }
+            LANWindow.Dispose();
         }
     }
 

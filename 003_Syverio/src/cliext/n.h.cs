@@ -104,7 +104,7 @@ namespace cliext
 		int System.Collections.Generic.IList<Tuple<float, float>>.IndexOf(Tuple<float, float> _Val)
 			{	// return index of first matching element
 			for (int _Idx = 0; _Idx < _Mysize; ++_Idx)
-				if (at(_Idx) == _Val)
+				if (_Val.Equals(at(_Idx)))
 					return(_Idx);
 			return (-1);
 			}

@@ -380,11 +380,11 @@ namespace TorveRa.Math {
             mesh.Faces.AddFace(0, 1, 2);
             mesh.Faces.AddFace(2, 3, 0);
 
-            mesh.Faces.AddFace(1, 2, 5);
-            mesh.Faces.AddFace(5, 6, 1);
+            mesh.Faces.AddFace(1, 2, 6);
+            mesh.Faces.AddFace(6, 5, 1);
 
-            mesh.Faces.AddFace(2, 3, 6);
-            mesh.Faces.AddFace(6, 7, 2);
+            mesh.Faces.AddFace(2, 3, 7);
+            mesh.Faces.AddFace(7, 6, 2);
 
             mesh.Faces.AddFace(3, 0, 4);
             mesh.Faces.AddFace(4, 7, 3);

@@ -28,7 +28,7 @@ namespace TorveRa.Tasks
                 MotionStudyManager manager = null;
                 MotionStudy motion_study = null;
 
-                manager = (MotionStudyManager)DRAMENIX_Application.AppInstance.GetSwApp().IActiveDoc2.Extension.GetMotionStudyManager();
+                manager = (MotionStudyManager)DRAMENIX_Application.AppInstance.GetSwApp().IActiveDoc2?.Extension.GetMotionStudyManager();
                 if (manager == null) { return; }
                 if (manager.GetMotionStudyCount() <= 0) { return; }
 
@@ -59,7 +59,7 @@ namespace TorveRa.Tasks
         public bool PreconditionsMet()
         {
             MotionStudyManager manager = null;
-            manager = (MotionStudyManager)DRAMENIX_Application.AppInstance.GetSwApp().IActiveDoc2.Extension.GetMotionStudyManager();
+            manager = (MotionStudyManager)DRAMENIX_Application.AppInstance.GetSwApp().IActiveDoc2?.Extension.GetMotionStudyManager();
             if (manager == null) { return false; }
             if (manager.GetMotionStudyCount() <= 0) { return false; }
 

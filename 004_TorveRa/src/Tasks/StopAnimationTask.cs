@@ -37,7 +37,7 @@ namespace TorveRa.Tasks
                 MotionStudyManager mangr = null;
                 MotionStudy stdy = null;
 
-                mangr = (MotionStudyManager)DRAMENIX_Application.AppInstance.GetSwApp().IActiveDoc2.Extension.GetMotionStudyManager();
+                mangr = (MotionStudyManager)DRAMENIX_Application.AppInstance.GetSwApp().IActiveDoc2?.Extension.GetMotionStudyManager();
 
                 if (mangr == null) return;
 
@@ -73,7 +73,7 @@ namespace TorveRa.Tasks
         public bool PreconditionsMet()
         {
             MotionStudyManager mangr = null;
-            mangr = (MotionStudyManager)DRAMENIX_Application.AppInstance.GetSwApp().IActiveDoc2.Extension.GetMotionStudyManager();
+            mangr = (MotionStudyManager)DRAMENIX_Application.AppInstance.GetSwApp().IActiveDoc2?.Extension.GetMotionStudyManager();
             if (mangr == null) return false;
             if (mangr.GetMotionStudyCount() <= 0) return false;
             string[] study_names = (string[])mangr.GetMotionStudyNames();
