@@ -30,13 +30,15 @@ static class Program
         app.LoadAddIn(new TorveRa.SwAddin());
         Console.WriteLine("Commands: " + string.Join(", ", app.Commands.Select(c => c.CallbackFunction)));
 
+        var close = new Timer { Interval = seconds * 1000 };
         var click = new Timer { Interval = 100 };
         click.Tick += (s, e) =>
         {
             click.Stop();
             Console.WriteLine("Running " + command + ": " + app.RunCommand(command));
+            // a message box the command showed held its own loop, which the close timer ended
+            if (!close.Enabled) Application.ExitThread();
         };
-        var close = new Timer { Interval = seconds * 1000 };
         close.Tick += (s, e) =>
         {
             close.Stop();
