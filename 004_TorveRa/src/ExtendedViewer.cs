@@ -152,8 +152,9 @@ namespace TorveRa
 			foreach (var line in polyLines)
 			{
 				// PolylineToRmv returns null for fewer than two points; such a line is left out.
-				if (line.Count >= 2)
-					mm.add(PolylineToRmv(line).Move(), TorveRa.Math.Helper.CreateObjectState(new Syverio.Color{r=1, g=1, b=1, a = 1}).Move());
+				var data = PolylineToRmv(line);
+				if (data != null)
+					mm.add(data.Move(), TorveRa.Math.Helper.CreateObjectState(new Syverio.Color{r=1, g=1, b=1, a = 1}).Move());
 			}
 			if (mm == null)
 			{

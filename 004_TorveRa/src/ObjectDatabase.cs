@@ -53,9 +53,9 @@ namespace TorveRa
         {
             ObjFeatures obj = new ObjFeatures(tmpid, selid, cmp, bbox, tree);
 
-            // An earlier entry with the same Name2 leaves the tree as it leaves the dictionary.
+            // An earlier entry with the same Name2 leaves the tree as well as the dictionary.
             if (Database.ContainsKey(cmp.Name2))
-                Searchtree.RemoveEntry(Database[cmp.Name2]);
+                Remove(cmp.Name2);
 
             // add to spatial search
             obj.Id_in_tree = Searchtree.InsertEntry(obj);
