@@ -1,5 +1,5 @@
 // Stand-in for the Syverio SDK's native core: the native slots and objects that the decompiled
-// wrappers in 003_Syverio point at. Each native object is a small unmanaged struct holding an id
+// wrappers in Syverio/ point at. Each native object is a small unmanaged struct holding an id
 // into a managed table; the real state stays managed.
 using System;
 using System.Collections.Generic;
