@@ -6,9 +6,9 @@ namespace Syverio
 		/// Shares the Material's MovableImpl, so it is only valid while that Material is
 		/// undisposed.
 		/// </summary>
-		internal MaterialMovable(global::Syverio.Material @managed)
+		internal MaterialMovable(global::Syverio.Material material)
 		{
-			this.movable = @managed.movable;
+			this.movable = material.movable;
 		}
 
 		internal MaterialHandle.MovableImpl movable;

@@ -6,9 +6,9 @@ namespace Syverio
 		/// Shares the MaterialTable's MovableImpl, which becomes invalid when that table is
 		/// disposed.
 		/// </summary>
-		internal MaterialTableMovable(global::Syverio.MaterialTable @managed)
+		internal MaterialTableMovable(global::Syverio.MaterialTable materialTable)
 		{
-			this.movable = @managed.movable;
+			this.movable = materialTable.movable;
 		}
 
 		internal MaterialTableHandle.MovableImpl movable;

@@ -36,9 +36,9 @@ namespace Syverio
 		/// <summary>
 		/// Native memory is released only on an explicit Dispose; with false nothing is freed.
 		/// </summary>
-		protected virtual void Dispose([global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool __CLI_Implementation_Details__Disposing__)
+		protected virtual void Dispose([global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
 		{
-			if (__CLI_Implementation_Details__Disposing__)
+			if (disposing)
 			{
 				DisposeImpl();
 			}
@@ -71,7 +71,7 @@ namespace Syverio
 				return native;
 			}
 			[global::System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-			protected virtual void Dispose([global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool __CLI_Implementation_Details__Disposing__)
+			protected virtual void Dispose([global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
 			{
 				// Releases the native MeshData object that this wrapper took over.
 				tn();

@@ -6,9 +6,9 @@ namespace Syverio
 		/// Shares the handle's MovableImpl instead of copying it; disposing the MeshData also
 		/// disposes this one.
 		/// </summary>
-		internal MeshDataMovable(global::Syverio.MeshData @managed)
+		internal MeshDataMovable(global::Syverio.MeshData meshData)
 		{
-			this.movable = @managed.movable;
+			this.movable = meshData.movable;
 		}
 
 		internal MeshDataHandle.MovableImpl movable;

@@ -6,9 +6,9 @@ namespace Syverio
 		/// Shares the MultiData's MovableImpl; after that handle is disposed, this one refers to a
 		/// disposed object.
 		/// </summary>
-		internal MultiDataMovable(global::Syverio.MultiData @managed)
+		internal MultiDataMovable(global::Syverio.MultiData multiData)
 		{
-			this.movable = @managed.movable;
+			this.movable = multiData.movable;
 		}
 
 		internal MultiDataHandle.MovableImpl movable;

@@ -43,9 +43,9 @@ namespace Syverio
 				return (Bag)Native.Get(native);
 			}
 		}
-		protected virtual void Dispose([global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool __CLI_Implementation_Details__Disposing__)
+		protected virtual void Dispose([global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
 		{
-			if (__CLI_Implementation_Details__Disposing__)
+			if (disposing)
 			{
 				DisposeImpl();
 			}
@@ -96,7 +96,7 @@ namespace Syverio
 			{
 				return native;
 			}
-			protected virtual unsafe void Dispose([global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool __CLI_Implementation_Details__Disposing__)
+			protected virtual unsafe void Dispose([global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
 			{
 				Native.Free(native);
 				native = null;

@@ -5,9 +5,9 @@ namespace Syverio
 		/// <summary>
 		/// Refers to the same MovableImpl as the ObjectState, so both see the same native lifetime.
 		/// </summary>
-		internal ObjectStateMovable(global::Syverio.ObjectState @managed)
+		internal ObjectStateMovable(global::Syverio.ObjectState objectState)
 		{
-			this.movable = @managed.movable;
+			this.movable = objectState.movable;
 		}
 
 		internal ObjectStateHandle.MovableImpl movable;

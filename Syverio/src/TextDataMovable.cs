@@ -5,9 +5,9 @@ namespace Syverio
 		/// <summary>
 		/// Refers to the TextData's own MovableImpl, not a copy of it.
 		/// </summary>
-		internal TextDataMovable(global::Syverio.TextData @managed)
+		internal TextDataMovable(global::Syverio.TextData textData)
 		{
-			this.movable = @managed.movable;
+			this.movable = textData.movable;
 		}
 
 		internal TextDataHandle.MovableImpl movable;

@@ -30,9 +30,9 @@ namespace Syverio
 				return movable.get_native();
 			}
 		}
-		protected virtual void Dispose([global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool __CLI_Implementation_Details__Disposing__)
+		protected virtual void Dispose([global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
 		{
-			if (__CLI_Implementation_Details__Disposing__)
+			if (disposing)
 			{
 				DisposeImpl();
 			}
@@ -65,7 +65,7 @@ namespace Syverio
 				return native;
 			}
 			[global::System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-			protected virtual void Dispose([global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool __CLI_Implementation_Details__Disposing__)
+			protected virtual void Dispose([global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
 			{
 				// Releases the native viewer object.
 				ue();

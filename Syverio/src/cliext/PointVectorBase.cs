@@ -52,8 +52,7 @@ namespace cliext
 			{	// copy to array from _First
 			for (int _Idx = _Mysize - 1; _Idx >= 0; --_Idx)
 				{	// copy an element
-				Tuple<float, float> _Tmp = at(_Idx);
-				_Dest[_Idx + _First] = _Tmp;
+				_Dest[_Idx + _First] = at(_Idx);
 				}
 			}
 
