@@ -100,8 +100,7 @@ namespace TorveRa
         /// </summary>
         public int OnAddItemNotify(int entityType, string itemName)
         {
-            swNotifyEntityType_e e = (swNotifyEntityType_e)entityType;
-            userAddin.AssemblyOnAddItem(e, itemName);
+            userAddin.AssemblyOnAddItem((swNotifyEntityType_e)entityType, itemName);
             return 0;
         }
         public int OnAddMatePostNotify()
@@ -246,8 +245,7 @@ namespace TorveRa
         }
         public int OnDeleteItemNotify(int entityType, string itemName)
         {
-            swNotifyEntityType_e e = (swNotifyEntityType_e)entityType;
-            userAddin.AssemblyOnDeleteItem(e, itemName);
+            userAddin.AssemblyOnDeleteItem((swNotifyEntityType_e)entityType, itemName);
             return 0;
         }
         public int OnDeleteItemPreNotify(int entityType, string itemName)

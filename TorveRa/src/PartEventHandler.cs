@@ -326,7 +326,7 @@ namespace TorveRa
             this.userAddin.PartOnSketchSolve(featureName);
             return 0;
         }
-        public int OnSuppressionStateChangeNotify(Feature feature, int newSuppressionState, int previousSuppresionState, int configOption, ref object configNames)
+        public int OnSuppressionStateChangeNotify(Feature feature, int newSuppressionState, int previousSuppressionState, int configOption, ref object configNames)
         {
             return 0;
         }

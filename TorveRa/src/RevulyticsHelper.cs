@@ -131,11 +131,11 @@ namespace TorveRa
         /// </summary>
         private static bool CreateSDK()
         {
-            string rhinoFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            string addinFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             bool useDev = true;
             try
             {
-                ruiSDK = new RUISDK_5_4_1.RUISDK(useDev, rhinoFolder, "ruiSDK_5.4.1");
+                ruiSDK = new RUISDK_5_4_1.RUISDK(useDev, addinFolder, "ruiSDK_5.4.1");
             }
             catch (Exception)
             {
@@ -180,7 +180,6 @@ namespace TorveRa
 
             try
             {
-                string rhinoFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 BuildInfo info = new BuildInfo();
 
                 RUISDK_5_4_1.RUIResult productDataSet = ruiSDK.SetProductData(SWPrefix + info.Production,

@@ -122,7 +122,7 @@ namespace TorveRa
             SwEventPtr.DocumentLoadNotify2 += OnDocLoad;
             SwEventPtr.FileNewNotify2 += OnFileNew;
             SwEventPtr.FileOpenPostNotify += OnFileOpenPost;
-            ShowAllDocuments();
+            AttachEventsToAllDocuments();
             return true;
         }
 
@@ -143,7 +143,7 @@ namespace TorveRa
             return true;
         }
 
-        void ShowAllDocuments()
+        void AttachEventsToAllDocuments()
         {
             ModelDoc2 modDoc = (ModelDoc2)iSwApp.GetFirstDocument();
             while (modDoc != null)
@@ -196,7 +196,7 @@ namespace TorveRa
 
         int OnDocLoad(string docTitle, string docPath)
         {
-            ShowAllDocuments();
+            AttachEventsToAllDocuments();
             return 0;
         }
 
@@ -208,7 +208,7 @@ namespace TorveRa
 
         int OnFileOpenPost(string fileName)
         {
-            ShowAllDocuments();
+            AttachEventsToAllDocuments();
             return 0;
         }
 

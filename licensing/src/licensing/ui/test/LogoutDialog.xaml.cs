@@ -17,7 +17,7 @@ namespace licensing.ui.test
 			unlinkSubscription.IsEnabled = features.seatModel != 0;
 		}
 
-		private void Login_Click(object sender, RoutedEventArgs e)
+		private void Logout_Click(object sender, RoutedEventArgs e)
 		{
 			DialogResult = true;
 		}
