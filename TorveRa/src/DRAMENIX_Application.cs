@@ -259,13 +259,13 @@ namespace TorveRa
             // static object gets 400000 instead, so the two kinds never share a full ID even when
             // the counter values match.
             if (dyn)
-                return new ID(Globals.MDSDK_DEFAULT_CLIENT_ID, ++next_id, 500000);
+                return new ID(Globals.MDSDK_DEFAULT_CLIENT_ID, ++next_id, Globals.MDSDK_DYNAMIC_ID2);
             if (name.Equals(""))
-                return new ID(Globals.MDSDK_DEFAULT_CLIENT_ID, ++next_id, 400000);
+                return new ID(Globals.MDSDK_DEFAULT_CLIENT_ID, ++next_id, Globals.MDSDK_STATIC_ID2);
             
             var hash = GetHash(name);
             if (hash.Length != 16)
-                return new ID(Globals.MDSDK_DEFAULT_CLIENT_ID, ++next_id, 400000);
+                return new ID(Globals.MDSDK_DEFAULT_CLIENT_ID, ++next_id, Globals.MDSDK_STATIC_ID2);
             
             // The 16 MD5 bytes split into two little-endian 64-bit halves, so the same name always
             // yields the same ID across sessions and restarts, unlike the counter-based ids above.

@@ -190,7 +190,7 @@ namespace TorveRa
                     DRAMENIX_Application.AppInstance.ClientContext.Create((
                         Syverio.Text)
                         data,
-                        (Syverio.ObjectState)(obj_attrs.getObjectStateNoTexture()));
+                        obj_attrs.getObjectStateNoTexture());
                 }
             }
         }
@@ -269,10 +269,10 @@ namespace TorveRa
                 {
                     return true;
                 }
-                foreach (string noval in features.disallowed_devices)
+                foreach (string disallowedDevice in features.disallowed_devices)
                 {
                     // Case-insensitive substring match against the headset model name.
-                    if (sysInfo.model.ToUpper().Contains(noval.ToUpper()))
+                    if (sysInfo.model.ToUpper().Contains(disallowedDevice.ToUpper()))
                     {
                         return true;
                     }
@@ -402,9 +402,9 @@ namespace TorveRa
                 // split into bytes 0–7 and bytes 8–15, each read as a UInt64 in machine byte
                 // order. Documents with the same title get the same ID.
                 MD5 md5 = System.Security.Cryptography.MD5.Create();
-                byte[] ba = md5.ComputeHash(Encoding.UTF8.GetBytes(swModel.GetTitle()));
-                UInt64 high_bytes = BitConverter.ToUInt64(ba, 0);
-                UInt64 low_bytes = BitConverter.ToUInt64(ba, 8);
+                byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(swModel.GetTitle()));
+                UInt64 high_bytes = BitConverter.ToUInt64(hash, 0);
+                UInt64 low_bytes = BitConverter.ToUInt64(hash, 8);
                 config.id = new Syverio.ID(Globals.MDSDK_DEFAULT_CLIENT_ID, high_bytes, low_bytes);
 
                 config.navigation_enabled = true;
@@ -477,7 +477,7 @@ namespace TorveRa
                 dynamic = false
             };
             // The cast selects the mesh overload of Create.
-            DRAMENIX_Application.AppInstance.ClientContext.Create((Syverio.IRenderable<Syverio.MeshData>)data, (Syverio.ObjectState)state);
+            DRAMENIX_Application.AppInstance.ClientContext.Create((Syverio.IRenderable<Syverio.MeshData>)data, state);
         }
 
         private void SyverioApp_Load(object sender, EventArgs e)
@@ -791,8 +791,8 @@ namespace TorveRa
 
         private List<TorveRa.Menu.Menu> menu_list = new List<TorveRa.Menu.Menu>();
 
-        private const byte FAMILY_SYVERIO = 0;
-        private const byte FAMILY_CAD = 1;
+        internal const byte FAMILY_SYVERIO = 0;
+        internal const byte FAMILY_CAD = 1;
 
         private SyverioMode DramenixMode;
         // Set when this session starts the local viewer; only then does the viewer closing end it.

@@ -43,7 +43,7 @@ namespace TorveRa
                     // Scales the world about the assembly so its centre in X and Y sits under the
                     // headset. Its lowest Z point is placed one unit (depth) above the headset
                     // height, both measured in scaled units.
-                    Transform modified_transform_o = new Transform
+                    Transform resetWorldXform = new Transform
                     {
                         scale = new Vector3 { x = scale, y = scale, z = scale },
                         rotation = new Vector3 { x = 0f, y = 0f, z = 0f },
@@ -54,7 +54,7 @@ namespace TorveRa
                             z = output_status.hmd.translation.z - (float)(ObjectDatabase.Instance.dbBbox.Min.Z * scale) + depth,
                         }
                     };
-                    input_status.worldXform = modified_transform_o;
+                    input_status.worldXform = resetWorldXform;
                 }
 
                 input_status.ctrl1Xform = output_status.controllerstatus[0].transform;
@@ -90,12 +90,12 @@ namespace TorveRa
                 yield return normal;
         }
 
-        private static Triangles MergeTriangles(IEnumerable<Triangles> self)
+        private static Triangles MergeTriangles(IEnumerable<Triangles> triangleSets)
             => new Triangles
             {
-                vertices = self.SelectMany(triangles => triangles.vertices),
-                normals = self.SelectMany(triangles => triangles.normals),
-                triangleCount = self.Sum(triangles => triangles.triangleCount)
+                vertices = triangleSets.SelectMany(triangles => triangles.vertices),
+                normals = triangleSets.SelectMany(triangles => triangles.normals),
+                triangleCount = triangleSets.Sum(triangles => triangles.triangleCount)
             };
 
         private static Triangles GetTriangles(IEnumerable<IFace2> faces)
@@ -156,15 +156,15 @@ namespace TorveRa
             // Everything selected on the last pass is marked for deselection first. The second
             // loop clears the mark again for items that are still selected, so only dropped items
             // end up deselected.
-            foreach (var klb in DRAMENIX_Application.AppInstance.selectedComponents)
+            foreach (var componentName in DRAMENIX_Application.AppInstance.selectedComponents)
             {
-                if (ObjectDatabase.Instance.Database.ContainsKey(klb))
+                if (ObjectDatabase.Instance.Database.ContainsKey(componentName))
                 {
-                    ObjFeatures cur_bool_feats = ObjectDatabase.Instance.Database[klb];
-                    if (cur_bool_feats != null)
+                    ObjFeatures feats = ObjectDatabase.Instance.Database[componentName];
+                    if (feats != null)
                     {
-                        cur_bool_feats.to_deselect = true;
-                        ObjectDatabase.Instance.Database[klb] = cur_bool_feats;
+                        feats.to_deselect = true;
+                        ObjectDatabase.Instance.Database[componentName] = feats;
                     }
                 }
             }
@@ -192,24 +192,24 @@ namespace TorveRa
             }
 
 
-            foreach (var klb in DRAMENIX_Application.AppInstance.selectedComponents)
+            foreach (var componentName in DRAMENIX_Application.AppInstance.selectedComponents)
             {
-                if (!ObjectDatabase.Instance.Database.ContainsKey(klb))
+                if (!ObjectDatabase.Instance.Database.ContainsKey(componentName))
                     continue;
-                ObjFeatures cur_bool_feats = ObjectDatabase.Instance.Database[klb];
-                if (cur_bool_feats != null)
+                ObjFeatures feats = ObjectDatabase.Instance.Database[componentName];
+                if (feats != null)
                 {
                     // An item that is still selected only has its pending deselect cancelled. It
                     // is not flagged to_select again, so its highlight is not resent each pass.
-                    if (cur_bool_feats.to_deselect)
+                    if (feats.to_deselect)
                     {
-                        cur_bool_feats.to_deselect = false;
+                        feats.to_deselect = false;
                     }
                     else
                     {
-                        cur_bool_feats.to_select = true;
+                        feats.to_select = true;
                     }
-                    ObjectDatabase.Instance.Database[klb] = cur_bool_feats;
+                    ObjectDatabase.Instance.Database[componentName] = feats;
                 }
             }
 
@@ -221,29 +221,29 @@ namespace TorveRa
 
             // These are flagged with the indexer and no ContainsKey check, unlike UpdateSelection,
             // so every name in these lists must already be in the database.
-            foreach (var klb in DRAMENIX_Application.AppInstance.interferringComponentsPre)
+            foreach (var componentName in DRAMENIX_Application.AppInstance.interferringComponentsPre)
             {
 
-                ObjFeatures cur_bool_feats = ObjectDatabase.Instance.Database[klb];
-                if (cur_bool_feats != null)
+                ObjFeatures feats = ObjectDatabase.Instance.Database[componentName];
+                if (feats != null)
                 {
 
-                    cur_bool_feats.to_decollide = true;
-                    ObjectDatabase.Instance.Database[klb] = cur_bool_feats;
+                    feats.to_decollide = true;
+                    ObjectDatabase.Instance.Database[componentName] = feats;
                 }
             }
-            foreach (var klb in DRAMENIX_Application.AppInstance.interferringComponentsPost)
+            foreach (var componentName in DRAMENIX_Application.AppInstance.interferringComponentsPost)
             {
 
-                ObjFeatures cur_bool_feats = ObjectDatabase.Instance.Database[klb];
-                if (cur_bool_feats != null)
+                ObjFeatures feats = ObjectDatabase.Instance.Database[componentName];
+                if (feats != null)
                 {
 
                     // A part that collides on both passes has its decollide mark, set by the loop
                     // above, cleared again, so it stays highlighted.
-                    cur_bool_feats.to_decollide = false;
-                    cur_bool_feats.to_collide = true;
-                    ObjectDatabase.Instance.Database[klb] = cur_bool_feats;
+                    feats.to_decollide = false;
+                    feats.to_collide = true;
+                    ObjectDatabase.Instance.Database[componentName] = feats;
                 }
             }
 
@@ -259,9 +259,7 @@ namespace TorveRa
         private static Color GetFaceColor(IComponent2 swComponent, IFace2 swFace)
         {
             var swModel = DRAMENIX_Application.AppInstance.GetSwApp().IActiveDoc2;
-            Color col = null;
-
-            col = new Color();
+            Color col = new Color();
             // The default is opaque white, used when no level of the hierarchy defines a colour.
             // Alpha is never taken from SolidWorks.
             col.r = 1; col.b = 1; col.g = 1; col.a = 1;
@@ -269,35 +267,35 @@ namespace TorveRa
             if (swComponent != null)
             {
 
-                var colorsC = swComponent.GetModelMaterialPropertyValues
+                var configMaterialValues = swComponent.GetModelMaterialPropertyValues
                     (swComponent.ReferencedConfiguration) as double[];
 
-                var swmatcolorcomp = swComponent.MaterialPropertyValues as double[];
+                var componentMaterialValues = swComponent.MaterialPropertyValues as double[];
                 // Colour priority runs from component material values, to the configuration's
                 // model material, to the component values again. Face, feature and body values
                 // further down override all of these. A negative first channel means no colour is
                 // set.
-                if (swComponent.HasMaterialPropertyValues() && (swmatcolorcomp != null && swmatcolorcomp[0] >= 0))
+                if (swComponent.HasMaterialPropertyValues() && (componentMaterialValues != null && componentMaterialValues[0] >= 0))
                 {
-                    col.r = (float)swmatcolorcomp[0];
-                    col.g = (float)swmatcolorcomp[1];
-                    col.b = (float)swmatcolorcomp[2];
+                    col.r = (float)componentMaterialValues[0];
+                    col.g = (float)componentMaterialValues[1];
+                    col.b = (float)componentMaterialValues[2];
                 }
                 else
                 {
-                    if (colorsC != null && colorsC[0] >= 0 && colorsC[1] >= 0 && colorsC[2] >= 0)
+                    if (configMaterialValues != null && configMaterialValues[0] >= 0 && configMaterialValues[1] >= 0 && configMaterialValues[2] >= 0)
                     {
-                        col.r = (float)colorsC[0];
-                        col.g = (float)colorsC[1];
-                        col.b = (float)colorsC[2];
+                        col.r = (float)configMaterialValues[0];
+                        col.g = (float)configMaterialValues[1];
+                        col.b = (float)configMaterialValues[2];
                     }
                     else
                     {
-                        if (swmatcolorcomp != null && swmatcolorcomp[0] >= 0)
+                        if (componentMaterialValues != null && componentMaterialValues[0] >= 0)
                         {
-                            col.r = (float)swmatcolorcomp[0];
-                            col.g = (float)swmatcolorcomp[1];
-                            col.b = (float)swmatcolorcomp[2];
+                            col.r = (float)componentMaterialValues[0];
+                            col.g = (float)componentMaterialValues[1];
+                            col.b = (float)componentMaterialValues[2];
                         }
                     }
                 }
@@ -327,10 +325,10 @@ namespace TorveRa
                     // feature has none.
                     if (feat == null)
                     {
-                        var bod = swFace.IGetBody();
+                        var body = swFace.IGetBody();
 
-                        var matBody = ((IBody2)bod).MaterialPropertyValues2 as double[];
-                        if (((IBody2)bod).HasMaterialPropertyValues() && (matBody != null && matBody[0] >= 0))
+                        var matBody = body.MaterialPropertyValues2 as double[];
+                        if (body.HasMaterialPropertyValues() && (matBody != null && matBody[0] >= 0))
                         {
                             col.r = (float)matBody[0];
                             col.g = (float)matBody[1];
@@ -349,10 +347,10 @@ namespace TorveRa
                         }
                         else
                         {
-                            var bod = swFace.IGetBody();
+                            var body = swFace.IGetBody();
 
-                            var matBody = ((IBody2)bod).MaterialPropertyValues2 as double[];
-                            if (((IBody2)bod).HasMaterialPropertyValues() && (matBody != null && matBody[0] >= 0))
+                            var matBody = body.MaterialPropertyValues2 as double[];
+                            if (body.HasMaterialPropertyValues() && (matBody != null && matBody[0] >= 0))
                             {
                                 col.r = (float)matBody[0];
                                 col.g = (float)matBody[1];
@@ -386,7 +384,7 @@ namespace TorveRa
 
                 debugInfo = "test",
                 dynamic = true,
-                family = 1,
+                family = SyverioApp.FAMILY_CAD,
                 forceDestroy = false,
                 group_id = new Syverio.ID(),
                 material_name = "material",
@@ -582,17 +580,14 @@ namespace TorveRa
 
         public void ExplodeView(double explosion)
         {
-            // This value is not used below.
-            var longest_diagonal = ObjectDatabase.Instance.dbBbox.Diagonal.Length;
-
             var to_move = ObjectDatabase.Instance.Database.ToList();
             foreach (var kvp in to_move)
             {
                 // m_bbox is in the part's local frame, so it is moved by the component's current
                 // transform before its centre is compared with dbBbox, which is in world space.
-                var xform = kvp.Value.m_bbox;
-                xform.Transform(TorveRa.Math.Helper.GetRhinoXform(kvp.Value.m_component.Transform2));
-                var dist = xform.Center - ObjectDatabase.Instance.dbBbox.Center;
+                var worldBbox = kvp.Value.m_bbox;
+                worldBbox.Transform(TorveRa.Math.Helper.GetRhinoXform(kvp.Value.m_component.Transform2));
+                var dist = worldBbox.Center - ObjectDatabase.Instance.dbBbox.Center;
 
                 // Each part moves away from the assembly centre along the line from that centre to
                 // its own centre, scaled by four times the explosion factor. A part 10 units from
@@ -607,7 +602,7 @@ namespace TorveRa
         }
 
 
-        double getAdjustedTransparence(double transparency)
+        double GetAdjustedTransparency(double transparency)
         {
             // Linear map from 0..1 onto 0.7..1; 0 gives 0.7 and 1 gives 1.0.
             return transparency * 0.3 + 0.7;
@@ -615,8 +610,8 @@ namespace TorveRa
 
         public void FadeAll(double transparency)
         {
-            var to_move = ObjectDatabase.Instance.Database.ToList();
-            foreach (var kvp in to_move)
+            var entries = ObjectDatabase.Instance.Database.ToList();
+            foreach (var kvp in entries)
             {
                 var feats = kvp.Value;
                 feats.transparency = (float)transparency;
@@ -628,18 +623,18 @@ namespace TorveRa
                 // Maps transparency 0..1 onto alpha -0.3..0; for example 0.5 gives 0.85 adjusted
                 // and an alpha of -0.15. The negative alpha is the value the viewer side reads as
                 // fade strength.
-                float offset = -1 * (1 - (float)getAdjustedTransparence(transparency));
+                float fadeAlpha = -1 * (1 - (float)GetAdjustedTransparency(transparency));
                 // Near zero the value is forced to -1 instead of the mapped -0.3.
                 if (transparency < 0.05)
-                    offset = -1;
+                    fadeAlpha = -1;
                 // Above 0.95 the value is clamped to what 0.95 gives, -0.015, so it never reaches
                 // exactly zero.
                 if (transparency > 0.95)
-                    offset = -1 * (1 - (float)getAdjustedTransparence(0.95));
+                    fadeAlpha = -1 * (1 - (float)GetAdjustedTransparency(0.95));
 
                 rmv_state.color = new Color
                 {
-                    a = offset // unity shaders don't read alpha so we do some hackery for transparency to work
+                    a = fadeAlpha // unity shaders don't read alpha so we do some hackery for transparency to work
                 };
 
                 DRAMENIX_Application.AppInstance.ClientContext.UpdateObject(rmv_state.Move());
@@ -649,10 +644,10 @@ namespace TorveRa
         //Get All bodies of one component
         private IEnumerable<IBody2> GetBodies(IComponent2 component)
         {
-            object obj = component.GetBodies2(-1); // swBodyAll
-            if (obj == null)
+            object bodies = component.GetBodies2(-1); // swBodyAll
+            if (bodies == null)
                 yield break;
-            foreach (dynamic body in obj as IEnumerable)
+            foreach (dynamic body in bodies as IEnumerable)
                 yield return (IBody2)body;
         }
 
@@ -662,13 +657,13 @@ namespace TorveRa
             foreach (var body in GetBodies(component))
             {
                 // Bodies that are null or hidden are skipped.
-                var yes = !(body == null ? true : !body.Visible);
-                if (!yes)
+                var isVisible = !(body == null ? true : !body.Visible);
+                if (!isVisible)
                     continue;
-                object obj = body.GetFaces();
-                if (obj == null)
+                object faces = body.GetFaces();
+                if (faces == null)
                     continue;
-                foreach (dynamic face in obj as IEnumerable)
+                foreach (dynamic face in faces as IEnumerable)
                     yield return (IFace2)face;
             }
 
@@ -681,7 +676,6 @@ namespace TorveRa
                 return new ID();
             var meshdata = CreateMeshData(triangles);
             var (id, state) = Helper.CreateObjectState(swComponent, "selection_" + cmpname);
-            var ref_id = id;
             state.visible = false;
             state.color = new Color
             {
@@ -694,7 +688,7 @@ namespace TorveRa
             DRAMENIX_Application.AppInstance.ClientContext.Create(
                               meshdata.Move(),
                               state.Move());
-            return ref_id;
+            return id;
         }
 
         private static void UpdateUnrealMaterials(IEnumerable<Color> colors)
@@ -879,7 +873,7 @@ namespace TorveRa
         {
             var panel_attributes = new ObjAttributes(false)
             {
-                family = 0,
+                family = SyverioApp.FAMILY_SYVERIO,
                 overlay = true,
                 color = new Color { r = 0, g = 0, b = 0, a = 0.9f },
                 refsys = new TransformRefSys { type = TransformRefSysType.TransformRefSysType_Render, user_idx = 0 },
@@ -935,7 +929,7 @@ namespace TorveRa
         {
             var text_attributes = new ObjAttributes(false)
             {
-                family = 0,
+                family = SyverioApp.FAMILY_SYVERIO,
                 shaded = false,
                 overlay = true,
                 transform = new Transform { rotation = new Vector3 { x = 0, y = 0, z = 0 }, scale = new Vector3 { x = 0.010f, y = 0.010f, z = 0.010f }, translation = new Vector3 { x = 0, y = 0, z = -0.90f } },
@@ -956,7 +950,7 @@ namespace TorveRa
         {
             var text_attributes = new ObjAttributes(false)
             {
-                family = 0,
+                family = SyverioApp.FAMILY_SYVERIO,
                 shaded = false,
                 overlay = true,
                 transform = new Transform { rotation = new Vector3 { x = 0, y = 0, z = 0 }, scale = new Vector3 { x = 0.007f, y = 0.007f, z = 0.007f }, translation = new Vector3 { x = 0, y = -0.06f, z = -0.90f } },
@@ -1005,10 +999,10 @@ namespace TorveRa
             // children. Draw is also called on the root and on sub-assemblies.
             yield return component;
 
-            object obj = component.GetChildren();
-            if (obj == null)
+            object children = component.GetChildren();
+            if (children == null)
                 yield break;
-            foreach (dynamic child in obj as IEnumerable)
+            foreach (dynamic child in children as IEnumerable)
                 foreach (var c in TraverseComponents((IComponent2)child))
                     yield return c;
         }
@@ -1034,12 +1028,12 @@ namespace TorveRa
             var loading_panel_ref_id = CreateLoadingPanel();
             var loadingtext = CreateLoadingText("Loading");
 
-            var _swApp = DRAMENIX_Application.AppInstance.GetSwApp();
+            var swApp = DRAMENIX_Application.AppInstance.GetSwApp();
             // Gives control back to the user and shows the SolidWorks window while the export
             // runs.
-            _swApp.UserControl = true;
-            _swApp.Visible = true;
-            var swModel = _swApp.IActiveDoc2;
+            swApp.UserControl = true;
+            swApp.Visible = true;
+            var swModel = swApp.IActiveDoc2;
 
             if (swModel != null)
             {
