@@ -124,7 +124,7 @@ namespace Tests
         {
             var box = new BoundingBox(0, 0, 0, 1, 2, 3);
             Assert.True(Helper.GetRhinoMeshFromBox(box).IsClosed);
-            Assert.True(ExtendedViewer.GetRhinoMeshFormBox(box).IsClosed);
+            Assert.True(ExtendedViewer.GetRhinoMeshFromBox(box).IsClosed);
         }
     }
 }

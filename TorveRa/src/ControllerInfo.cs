@@ -51,18 +51,18 @@ namespace TorveRa
 		/// </summary>
 		public void CreateCursor(Syverio.TransformRefSysType refsys ) {
 
-			TorveRa.ObjAttributes st_cursor = new TorveRa.ObjAttributes(false );
-			st_cursor.family = 0;
-			st_cursor.refsys = new Syverio.TransformRefSys
+			TorveRa.ObjAttributes cursorAttributes = new TorveRa.ObjAttributes(false );
+			cursorAttributes.family = SyverioApp.FAMILY_SYVERIO;
+			cursorAttributes.refsys = new Syverio.TransformRefSys
 			{
 				type =  refsys,
 				user_idx = (uint)this.UserID
 			};
 
-			ExtendedViewer.CreateSphere( new Sphere( new Point3d( 0,0,0 ), 0.001 ), st_cursor );
+			ExtendedViewer.CreateSphere( new Sphere( new Point3d( 0,0,0 ), 0.001 ), cursorAttributes );
 
 			// Remember ids of controllers
-			ctrlCursor = st_cursor.ref_id;
+			ctrlCursor = cursorAttributes.ref_id;
 
 		}
 

@@ -130,12 +130,12 @@ namespace TorveRa
 
 		internal static Syverio.ID CreatePolyLine(List<Point3d> polyLine, ObjAttributes state)
 		{
-			Syverio.MeshData m = PolylineToRmv(polyLine);
-			if (m == null)
+			Syverio.MeshData meshData = PolylineToRmv(polyLine);
+			if (meshData == null)
 			{
 				return new Syverio.ID();
 			}
-			if (DRAMENIX_Application.AppInstance.ClientContext.Create(m.Move(), state.getObjectState().Move()))
+			if (DRAMENIX_Application.AppInstance.ClientContext.Create(meshData.Move(), state.getObjectState().Move()))
 				return state.ref_id;
 			else
 				return new Syverio.ID();
@@ -148,19 +148,19 @@ namespace TorveRa
 		/// </summary>
 		internal static Syverio.ID CreatePolyLines(List<List<Point3d>> polyLines, ObjAttributes state)
 		{
-			Syverio.MultiData mm = new Syverio.MultiData();
+			Syverio.MultiData aggregate = new Syverio.MultiData();
 			foreach (var line in polyLines)
 			{
 				// PolylineToRmv returns null for fewer than two points; such a line is left out.
 				var data = PolylineToRmv(line);
 				if (data != null)
-					mm.add(data.Move(), TorveRa.Math.Helper.CreateObjectState(new Syverio.Color{r=1, g=1, b=1, a = 1}).Move());
+					aggregate.add(data.Move(), TorveRa.Math.Helper.CreateObjectState(new Syverio.Color{r=1, g=1, b=1, a = 1}).Move());
 			}
-			if (mm == null)
+			if (aggregate == null)
 			{
 				return new Syverio.ID();
 			}
-			if (DRAMENIX_Application.AppInstance.ClientContext.CreateAggregate(mm.Move(), state.getObjectState().Move()))
+			if (DRAMENIX_Application.AppInstance.ClientContext.CreateAggregate(aggregate.Move(), state.getObjectState().Move()))
 				return state.ref_id;
 			else
 				return new Syverio.ID();
@@ -221,7 +221,7 @@ namespace TorveRa
 		/// Eight corners, bottom face (Min.Z) first as 0 to 3 and top face as 4 to 7, joined by
 		/// twelve triangles, two per side.
 		/// </summary>
-		public static Mesh GetRhinoMeshFormBox(BoundingBox box)
+		public static Mesh GetRhinoMeshFromBox(BoundingBox box)
 		{
 			Mesh mesh = new Mesh();
 			mesh.Vertices.Add(box.Min.X, box.Min.Y, box.Min.Z);
@@ -254,7 +254,7 @@ namespace TorveRa
 
 		public static Syverio.ID CreateMeshFromBox(BoundingBox box, ObjAttributes state, bool with_uvs = false)
 		{
-			Syverio.MeshData data = RhinoMeshToRmv(GetRhinoMeshFormBox(box), with_uvs);
+			Syverio.MeshData data = RhinoMeshToRmv(GetRhinoMeshFromBox(box), with_uvs);
 			if (DRAMENIX_Application.AppInstance.ClientContext.Create(data.Move(), state.getObjectState().Move()))
 				return state.ref_id;
 			else

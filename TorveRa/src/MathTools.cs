@@ -2,7 +2,6 @@ using System;
 using Rhino.Geometry;
 using Sw = SolidWorks.Interop.sldworks;
 using Dramenix = Syverio;
-using Sw2 = SolidWorks.Interop.sldworks;
 
 namespace TorveRa
 {
@@ -65,9 +64,9 @@ namespace TorveRa
 				// nonzero here because the near-vertical cases were split off above.
 				roll = -System.Math.Atan2(transform.M01 / System.Math.Cos(pitch), transform.M00 / System.Math.Cos(pitch));
 			}
-			var final = new Dramenix.Vector3() { x = (float)yaw, y = (float)pitch, z = (float)roll };
-			CheckAndUpdateVector3ForNaN(final);
-			return final;
+			var rotation = new Dramenix.Vector3() { x = (float)yaw, y = (float)pitch, z = (float)roll };
+			CheckAndUpdateVector3ForNaN(rotation);
+			return rotation;
 		}
 
 		/// <summary>
@@ -101,7 +100,7 @@ namespace TorveRa
 		/// Same decomposition read straight from ArrayData. Index 6 matches M02 of the converted
 		/// matrix, and 7, 8, 3, 0 match M12, M22, M01, M00.
 		/// </summary>
-		public static Dramenix.Vector3 GetRotationVectorFromTransform(Sw2.MathTransform swTransform)
+		public static Dramenix.Vector3 GetRotationVectorFromTransform(Sw.MathTransform swTransform)
 		{
 			var arrayData = ((double[])swTransform.ArrayData);
 
@@ -128,9 +127,9 @@ namespace TorveRa
 			}
 
 
-			var final = new Dramenix.Vector3() { x = (float)yaw, y = (float)pitch, z = (float)roll };
-			CheckAndUpdateVector3ForNaN(final);
-			return final;
+			var rotation = new Dramenix.Vector3() { x = (float)yaw, y = (float)pitch, z = (float)roll };
+			CheckAndUpdateVector3ForNaN(rotation);
+			return rotation;
 		}
 
 		/// <summary>
@@ -175,8 +174,7 @@ namespace TorveRa
             xdata[3] = xform.M01; xdata[4] = xform.M11; xdata[5] = xform.M21;
             xdata[6] = xform.M02; xdata[7] = xform.M12; xdata[8] = xform.M22;
             xdata[9] = xform.M03; xdata[10] = xform.M13; xdata[11] = xform.M23; xdata[12] = xform.M33;
-            var mat = (Sw.MathTransform)swMathUtil.CreateTransform(xdata);
-            return mat;
+            return (Sw.MathTransform)swMathUtil.CreateTransform(xdata);
         }
     }
 }

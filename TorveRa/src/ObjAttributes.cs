@@ -39,7 +39,7 @@ namespace TorveRa
 			color = new Syverio.Color { r = 1, g = 1, b = 1, a = 1 };
 			debugInfo = "test";
 			dynamic = dyn;
-			family = 1;
+			family = SyverioApp.FAMILY_CAD;
 			forceDestroy = true;
 			// The dyn flag picks both the group and the id kind passed to generate_id.
 			if (dyn)
@@ -79,21 +79,20 @@ namespace TorveRa
 		/// GetDramenixXform returns null.
 		/// </summary>
 		public ObjAttributes(SolidWorks.Interop.sldworks.IComponent2 swComponent, Boolean dyn = false) {
-			Syverio.Transform t1=TorveRa.Math.Helper.GetDramenixXform(swComponent.Transform2);
-			if (t1 == null)
+			Syverio.Transform initialTransform=TorveRa.Math.Helper.GetDramenixXform(swComponent.Transform2);
+			if (initialTransform == null)
 			{
-				t1 = new Syverio.Transform{
+				initialTransform = new Syverio.Transform{
 				rotation = new Syverio.Vector3 { x = 0, y = 0, z = 0 },
 				scale = new Syverio.Vector3 { x = 1, y = 1, z = 1 },
 				translation = new Syverio.Vector3 { x = 0, y = 0, z = 0 }
 			};
 			}
-			var name=swComponent.Name2;
 			// Components start green, against white for the plain constructor.
 			color = new Syverio.Color { r = 0.1f, g = 1f, b = 0.1f, a = 1 };
 			debugInfo = "test";
 			dynamic = dyn;
-			family = 1;
+			family = SyverioApp.FAMILY_CAD;
 			forceDestroy = true;
 			if (dyn)
 			{
@@ -104,7 +103,7 @@ namespace TorveRa
 				group_id = Globals.MDSDK_STATIC_GROUP;
 			}
 			material_name = "test";
-			this.name = name;
+			this.name = swComponent.Name2;
 			overlay = false;
 			refsys = new Syverio.TransformRefSys
 			{
@@ -115,7 +114,7 @@ namespace TorveRa
 			ref_id = DRAMENIX_Application.generate_id(dyn, "");
 			shaded = true;
 			size = 10;
-			transform = t1;
+			transform = initialTransform;
 			visibility_by_users = Syverio.VisibilityType.VISIBILITY_NOT_INITIALIZED;
 			visible = true;
 			wire_color = new Syverio.Color {r = 1, g = 0.5f, b = 0.9f, a = 1};
@@ -128,7 +127,7 @@ namespace TorveRa
 		/// otherwise.
 		/// </summary>
 		public Syverio.ObjectState getObjectState() {
-			var st = new Syverio.ObjectState
+			var state = new Syverio.ObjectState
 			{
 				refsys = refsys,
 				transform = transform,
@@ -152,10 +151,10 @@ namespace TorveRa
 
 			if (texture != null)
 			{
-				st.texture = texture;
+				state.texture = texture;
 			}
 
-			return st;
+			return state;
 		}
 
 
@@ -164,7 +163,7 @@ namespace TorveRa
 		/// </summary>
 		public Syverio.ObjectState getObjectStateNoTexture()
 		{
-			var st = new Syverio.ObjectState
+			return new Syverio.ObjectState
 			{
 				refsys = refsys,
 				transform = transform,
@@ -185,8 +184,6 @@ namespace TorveRa
 				wire_color = wire_color,
 				color = color
 			};
-
-			return st;
 		}
 
 

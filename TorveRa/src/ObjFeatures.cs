@@ -54,13 +54,13 @@ namespace TorveRa
 		}
 
 		public ObjFeatures(Syverio.ID rmvObj,
-							Syverio.ID selid,
+							Syverio.ID selectionObj,
 									   SolidWorks.Interop.sldworks.IComponent2 cmp,
 									   Rhino.Geometry.BoundingBox bbox,
 									   TorveRa.Math.SpatialSearchTri tree
 		) {
 			m_rmvObj = rmvObj;
-			m_selectionObj = selid;
+			m_selectionObj = selectionObj;
 			m_component = cmp;
 
 			m_bbox = bbox;

@@ -49,19 +49,19 @@ namespace TorveRa
 
         #region Database methods
 
-        public void Add(IComponent2 cmp, ID tmpid, ID selid, BoundingBox bbox, SpatialSearchTri tree)
+        public void Add(IComponent2 cmp, ID rmvObj, ID selectionObj, BoundingBox bbox, SpatialSearchTri tree)
         {
-            ObjFeatures obj = new ObjFeatures(tmpid, selid, cmp, bbox, tree);
+            ObjFeatures feats = new ObjFeatures(rmvObj, selectionObj, cmp, bbox, tree);
 
             // An earlier entry with the same Name2 leaves the tree as well as the dictionary.
             if (Database.ContainsKey(cmp.Name2))
                 Remove(cmp.Name2);
 
             // add to spatial search
-            obj.Id_in_tree = Searchtree.InsertEntry(obj);
+            feats.Id_in_tree = Searchtree.InsertEntry(feats);
 
             // A component with the same Name2 replaces the earlier dictionary entry.
-            Database[cmp.Name2] = obj;
+            Database[cmp.Name2] = feats;
         }
 
         public void Remove(string cmpName)
@@ -74,22 +74,22 @@ namespace TorveRa
 
         public void Update(string cmpName)
         {
-            ObjFeatures obj = Database[cmpName];
-            obj.Update();
-            Searchtree.RemoveEntry(obj);
-            obj.Id_in_tree = Searchtree.InsertEntry(obj);
-            Database[cmpName] = obj;
+            ObjFeatures feats = Database[cmpName];
+            feats.Update();
+            Searchtree.RemoveEntry(feats);
+            feats.Id_in_tree = Searchtree.InsertEntry(feats);
+            Database[cmpName] = feats;
         }
 
         public void ResetStatus(string cmpName)
         {
-            ObjFeatures obj = Database[cmpName];
-            obj.to_select = false;
-            obj.to_deselect = false;
-            obj.to_collide = false;
-            obj.to_offset = false;
-            obj.to_decollide = false;
-            Database[cmpName] = obj;
+            ObjFeatures feats = Database[cmpName];
+            feats.to_select = false;
+            feats.to_deselect = false;
+            feats.to_collide = false;
+            feats.to_offset = false;
+            feats.to_decollide = false;
+            Database[cmpName] = feats;
         }
 
         public ObjFeatures GetObjFeats(string cmpName)
@@ -138,10 +138,10 @@ namespace TorveRa
 
             for (int i = 0; i < rtreeIDs.Count; i++)
             {
-                ObjFeatures cmp = Instance.GetCmpById(rtreeIDs[i]);
-                if (cmp != null)
+                ObjFeatures feats = Instance.GetCmpById(rtreeIDs[i]);
+                if (feats != null)
                 {
-                    double distance = cmp.TriangleTree.RTreeClosestPoint(position.X, position.Y, position.Z, cmp);
+                    double distance = feats.TriangleTree.RTreeClosestPoint(position.X, position.Y, position.Z, feats);
 
                     if (distance < distBest)
                     {
@@ -159,26 +159,26 @@ namespace TorveRa
 
         public void OffsetComponent(string cmpName, Transform transform, bool replace = false)
         {
-            ObjFeatures obj = Database[cmpName];
+            ObjFeatures feats = Database[cmpName];
             //remove from spatial search
-            Searchtree.RemoveEntry(obj);
+            Searchtree.RemoveEntry(feats);
 
-            obj.to_offset = true;
+            feats.to_offset = true;
             if (replace)
             {
-                obj.m_offset = transform;
+                feats.m_offset = transform;
             }
             else
             {
                 // The new transform is applied after the existing offset. For example, an offset
                 // moving (1,0,0) followed by one moving (0,2,0) gives a combined move of (1,2,0).
                 // With replace set, the earlier offset is discarded.
-                obj.m_offset = transform * obj.m_offset;
+                feats.m_offset = transform * feats.m_offset;
             }
-            obj.Update();
+            feats.Update();
 
-            obj.Id_in_tree = Searchtree.InsertEntry(obj);
-            Database[cmpName] = obj;
+            feats.Id_in_tree = Searchtree.InsertEntry(feats);
+            Database[cmpName] = feats;
         }
 
         public void ResetAllOffset()
@@ -188,18 +188,18 @@ namespace TorveRa
             // at Identity are skipped and keep their tree id.
             foreach (KeyValuePair<string, ObjFeatures> entry in Instance.Database.ToList())
             {
-                ObjFeatures obj = Database[entry.Key];
-                if (obj.m_offset != Transform.Identity)
+                ObjFeatures feats = Database[entry.Key];
+                if (feats.m_offset != Transform.Identity)
                 {
                     //remove from spatial search
-                    Searchtree.RemoveEntry(obj);
+                    Searchtree.RemoveEntry(feats);
 
-                    obj.to_offset = true;
-                    obj.m_offset = Transform.Identity;
-                    obj.Update();
-                    Database[entry.Key] = obj;
+                    feats.to_offset = true;
+                    feats.m_offset = Transform.Identity;
+                    feats.Update();
+                    Database[entry.Key] = feats;
 
-                    obj.Id_in_tree = Searchtree.InsertEntry(obj);
+                    feats.Id_in_tree = Searchtree.InsertEntry(feats);
                 }
 
             }

@@ -64,8 +64,8 @@ namespace TorveRa.Math {
         /// Maps channels in 0..1 to 0..255 with rounding, e.g. r = 0.5 gives 128 since Math.Round
         /// rounds 127.5 to even; alpha is dropped.
         /// </summary>
-        public static Tuple<int, int, int> ColorToTuple(Syverio.Color color1) {
-            return Tuple.Create((int)System.Math.Round(color1.r * 255), (int)System.Math.Round(color1.g * 255), (int)System.Math.Round(color1.b * 255));
+        public static Tuple<int, int, int> ColorToTuple(Syverio.Color color) {
+            return Tuple.Create((int)System.Math.Round(color.r * 255), (int)System.Math.Round(color.g * 255), (int)System.Math.Round(color.b * 255));
         }
 
         /// <summary>
@@ -85,7 +85,7 @@ namespace TorveRa.Math {
                 color = col,
                 debugInfo = "test",
                 dynamic = false,
-                family = 0x01,
+                family = SyverioApp.FAMILY_CAD,
                 forceDestroy = true,
                 group_id = new ID(),
                 material_name = Helper.ColorTupleToString(Helper.ColorToTuple(col)),
@@ -222,26 +222,26 @@ namespace TorveRa.Math {
         /// regardless.
         /// </summary>
         public static Syverio.Transform GetUnscaledDramenixXform(Rhino.Geometry.Transform xform) {
-            var tmp = new Syverio.Transform {
+            var result = new Syverio.Transform {
                 rotation = MathTools.GetRotationVectorFromTransform(xform)
             };
 
-            tmp.scale = new Syverio.Vector3 {
+            result.scale = new Syverio.Vector3 {
                 x = 1.0f,
                 y = 1.0f,
                 z = 1.0f
             };
 
-            tmp.translation = new Syverio.Vector3() {
+            result.translation = new Syverio.Vector3() {
                 x = (float)(xform.M03 / xform.M33),
                 y = (float)(xform.M13 / xform.M33),
                 z = (float)(xform.M23 / xform.M33)
             };
 
             // Runs after the divisions because M33 = 0 would put NaN into the translation.
-            MathTools.CheckAndUpdateVector3ForNaN(tmp.translation);
+            MathTools.CheckAndUpdateVector3ForNaN(result.translation);
 
-            return tmp;
+            return result;
         }
 
         /// <summary>
@@ -252,25 +252,25 @@ namespace TorveRa.Math {
             if (swTransform != null) {
                 Rhino.Geometry.Transform xform = GetRhinoXform(swTransform);
 
-                var tmp = new Syverio.Transform {
+                var result = new Syverio.Transform {
                     rotation = MathTools.GetRotationVectorFromTransform(xform)
                 };
 
-                tmp.scale = new Syverio.Vector3 {
+                result.scale = new Syverio.Vector3 {
                     x = 1.0f,
                     y = 1.0f,
                     z = 1.0f
                 };
 
-                tmp.translation = new Syverio.Vector3 {
+                result.translation = new Syverio.Vector3 {
                     x = (float)(xform.M03 / xform.M33),
                     y = (float)(xform.M13 / xform.M33),
                     z = (float)(xform.M23 / xform.M33)
                 };
 
-                MathTools.CheckAndUpdateVector3ForNaN(tmp.translation);
+                MathTools.CheckAndUpdateVector3ForNaN(result.translation);
 
-                return tmp;
+                return result;
             } else {
                 return new Syverio.Transform {
                     rotation = new Syverio.Vector3 {
@@ -329,13 +329,11 @@ namespace TorveRa.Math {
                 group = TorveRa.Globals.MDSDK_DYNAMIC_GROUP;
             }
 
-            string compPath = swComponent.Name2;
-
             return System.Tuple.Create<ID, ObjectState>(id, new ObjectState {
                 color = new Syverio.Color(),
                 debugInfo = name,
                 dynamic = dyn,
-                family = 0x01,
+                family = SyverioApp.FAMILY_CAD,
                 forceDestroy = true,
                 group_id = group,
                 material_name = "",

@@ -57,10 +57,10 @@ namespace TorveRa.Math {
         /// Insert the object's transformed bounding box in the tree.
         /// Returns the id the entry was stored under.
         /// </summary>
-        /// <param name="obj">object whose bounding box is added</param>
-        public int InsertEntry(ObjFeatures obj) {
+        /// <param name="feats">object whose bounding box is added</param>
+        public int InsertEntry(ObjFeatures feats) {
             // Ids start at 1 and only grow; the caller must store the returned id for RemoveEntry.
-            Tree.Insert(obj.m_transformed_bbox, ++next_id); // Add the bounding box to the RTree
+            Tree.Insert(feats.m_transformed_bbox, ++next_id); // Add the bounding box to the RTree
 
             return next_id;
         }
@@ -69,9 +69,8 @@ namespace TorveRa.Math {
         /// Removal needs the same box that was inserted; if m_transformed_bbox changed since then,
         /// the entry is not found.
         /// </summary>
-        public bool RemoveEntry(ObjFeatures obj) {
-            bool ret = Tree.Remove(obj.m_transformed_bbox, obj.Id_in_tree);
-            return ret;
+        public bool RemoveEntry(ObjFeatures feats) {
+            return Tree.Remove(feats.m_transformed_bbox, feats.Id_in_tree);
         }
 
         #region Internal Classes

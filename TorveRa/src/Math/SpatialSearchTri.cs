@@ -50,17 +50,17 @@ namespace TorveRa.Math {
         /// Returns the distance from the world point to the nearest centre among the triangle boxes
         /// within the threshold, or 100000 when none is found.
         /// </summary>
-        public double RTreeClosestPoint(double x, double y, double z, ObjFeatures obj) {
+        public double RTreeClosestPoint(double x, double y, double z, ObjFeatures feats) {
             Transform inverseXform;
             inverseXform = new Transform();
 
-            var tmp_neu = MathTools.GetRhinoXform(obj.m_cmp_xform);
+            var componentXform = MathTools.GetRhinoXform(feats.m_cmp_xform);
             // Local-to-world matrix: the component transform followed by the offset.
-            var test_matrix = obj.m_offset * tmp_neu;
+            var localToWorld = feats.m_offset * componentXform;
 
             // If the matrix is singular, the inverse stays the zero-initialised matrix; the return
             // value is not checked.
-            test_matrix.TryGetInverse(out inverseXform);
+            localToWorld.TryGetInverse(out inverseXform);
             //transform from world space coords in local object space coords
 
             Point3d testPoint = inverseXform * new Point3d(x, y, z);
@@ -68,36 +68,36 @@ namespace TorveRa.Math {
             var data = new SearchData(testPoint); //Global searchdata for call-back routine
             var sphere = new Sphere(testPoint, SelectionThreshold);
 
-            double mDistance = 100000; //inf
+            double minDistance = 100000; //inf
             if (Tree.Search(sphere, SearchCallback, data)) {
                 if (data.Indices.Count != 0) {
                     for (int i = 0; i < data.Indices.Count; ++i) {
                         // Distance uses the box centre brought back to world space, not the true
                         // closest point on the triangle.
-                        Point3d temp = objList[data.Indices[i]].bbox.Center;
-                        temp.Transform(test_matrix);
+                        Point3d boxCentre = objList[data.Indices[i]].bbox.Center;
+                        boxCentre.Transform(localToWorld);
 
-                        Point3d temp2 = new Point3d(x, y, z);
-                        double distance = (temp - temp2).Length;
+                        Point3d queryPoint = new Point3d(x, y, z);
+                        double distance = (boxCentre - queryPoint).Length;
 
-                        if (distance < mDistance) {
-                            mDistance = distance;
+                        if (distance < minDistance) {
+                            minDistance = distance;
                         }
                     }
                 }
             }
-            return mDistance;
+            return minDistance;
         }
 
         /// <summary>
         /// Insert a triangle in the tree.
         /// Returns the triangle's index in objList / success if != -1
         /// </summary>
-        /// <param name="tmp_xyz1">Vertex1 xyz in objcoords</param>
-        /// <param name="tmp_xyz2">Vertex2 xyz in objcoords</param>
-        /// <param name="tmp_xyz3">Vertex3 xyz in objcoords</param>
-        public int RTreeInsertTris(Point3d tmp_xyz1, Point3d tmp_xyz2, Point3d tmp_xyz3) {
-            var item = new ObjInfo(tmp_xyz1, tmp_xyz2, tmp_xyz3);
+        /// <param name="vertex1">Vertex1 xyz in objcoords</param>
+        /// <param name="vertex2">Vertex2 xyz in objcoords</param>
+        /// <param name="vertex3">Vertex3 xyz in objcoords</param>
+        public int RTreeInsertTris(Point3d vertex1, Point3d vertex2, Point3d vertex3) {
+            var item = new ObjInfo(vertex1, vertex2, vertex3);
             // Add the bounding box to the RTree
             if (Tree.Insert(item.bbox, objList.Count)) {
                 // Add the user data to the object list.
@@ -124,14 +124,14 @@ namespace TorveRa.Math {
             public readonly Point3d xyz2;
             public readonly Point3d xyz3;
 
-            public ObjInfo(Point3d tmp_xyz1, Point3d tmp_xyz2, Point3d tmp_xyz3) {
+            public ObjInfo(Point3d vertex1, Point3d vertex2, Point3d vertex3) {
                 bbox = new BoundingBox(new Point3d[] {
-                    tmp_xyz1,tmp_xyz2,tmp_xyz3
+                    vertex1,vertex2,vertex3
                 });
 
-                xyz1 = tmp_xyz1;
-                xyz2 = tmp_xyz2;
-                xyz3 = tmp_xyz3;
+                xyz1 = vertex1;
+                xyz2 = vertex2;
+                xyz3 = vertex3;
             }
         }
 
