@@ -53,7 +53,7 @@ namespace TorveRa.Menu
             // Created hidden; Show makes every id in menu_objects visible, so the panel id must be
             // added to that list.
             ObjAttributes attribs = new ObjAttributes(false);
-            attribs.family = 0;
+            attribs.family = SyverioApp.FAMILY_SYVERIO;
             attribs.visible = false;
             attribs.color = new Syverio.Color() { r = 0.2f, g = 0.2f, b = 0.2f, a = 0.2f };
             // Placed relative to the client reference frame for this menu, so it moves with the
@@ -79,13 +79,13 @@ namespace TorveRa.Menu
             // Flattens positions and normals into the per-vertex float lists that MeshData
             // expects, three floats per vertex.
             for (int i = 0; i < mesh.Vertices.Count; i++) {
-                data.pos += (float)mesh.Vertices[i].X;
-                data.pos += (float)mesh.Vertices[i].Y;
-                data.pos += (float)mesh.Vertices[i].Z;
+                data.pos += mesh.Vertices[i].X;
+                data.pos += mesh.Vertices[i].Y;
+                data.pos += mesh.Vertices[i].Z;
 
-                data.nor += (float)mesh.Normals[i].X;
-                data.nor += (float)mesh.Normals[i].Y;
-                data.nor += (float)mesh.Normals[i].Z;
+                data.nor += mesh.Normals[i].X;
+                data.nor += mesh.Normals[i].Y;
+                data.nor += mesh.Normals[i].Z;
             }
             for (int i = 0; i < mesh.Faces.Count; i++) {
                 data.idx += (uint)mesh.Faces[i].A;
@@ -113,7 +113,7 @@ namespace TorveRa.Menu
         /// </summary>
         private Syverio.ID CreateIcon(String imagePath, int n, int m) {
             ObjAttributes attribs = new ObjAttributes(false);
-            attribs.family = 0;
+            attribs.family = SyverioApp.FAMILY_SYVERIO;
             attribs.visible = false;
             attribs.shaded = false;
             attribs.texture = imagePath;
@@ -132,13 +132,13 @@ namespace TorveRa.Menu
 
             Syverio.MeshData data = new Syverio.MeshData();
             for (int i = 0; i < mesh.Vertices.Count; i++) {
-                data.pos += (float)mesh.Vertices[i].X;
-                data.pos += (float)mesh.Vertices[i].Y;
-                data.pos += (float)mesh.Vertices[i].Z;
+                data.pos += mesh.Vertices[i].X;
+                data.pos += mesh.Vertices[i].Y;
+                data.pos += mesh.Vertices[i].Z;
 
-                data.nor += (float)mesh.Normals[i].X;
-                data.nor += (float)mesh.Normals[i].Y;
-                data.nor += (float)mesh.Normals[i].Z;
+                data.nor += mesh.Normals[i].X;
+                data.nor += mesh.Normals[i].Y;
+                data.nor += mesh.Normals[i].Z;
             }
             for (int i = 0; i < mesh.Faces.Count; i++) {
                 data.idx += (uint)mesh.Faces[i].A;
@@ -165,7 +165,7 @@ namespace TorveRa.Menu
         /// </summary>
         private Syverio.ID CreateIconText(String iconText, int n, int m) {
             ObjAttributes attribs = new ObjAttributes(false);
-            attribs.family = 0;
+            attribs.family = SyverioApp.FAMILY_SYVERIO;
             attribs.visible = false;
             attribs.shaded = false;
             attribs.overlay = false;
@@ -173,12 +173,12 @@ namespace TorveRa.Menu
                 rotation = new Syverio.Vector3() {
                     x = (float)-System.Math.PI / 2.0f,
                     y = 0.0f,
-                    z = (float)0.0
+                    z = 0.0f
                 },
                 scale = new Syverio.Vector3() {
-                    x = (float)0.0007,
-                    y = (float)0.0007,
-                    z = (float)0.0007
+                    x = 0.0007f,
+                    y = 0.0007f,
+                    z = 0.0007f
                 },
                 translation = new Syverio.Vector3() {
                     x = (float)(x_offset + (m) * icon_size),
@@ -259,7 +259,7 @@ namespace TorveRa.Menu
         /// </summary>
         private Syverio.ID CreateSlider(String imagePath, int n, int length) {
             ObjAttributes attribs = new ObjAttributes(false);
-            attribs.family = 0;
+            attribs.family = SyverioApp.FAMILY_SYVERIO;
             attribs.visible = false;
             attribs.shaded = false;
             attribs.texture = imagePath;
@@ -278,13 +278,13 @@ namespace TorveRa.Menu
 
             Syverio.MeshData data = new Syverio.MeshData();
             for (int i = 0; i < mesh.Vertices.Count; i++) {
-                data.pos += (float)mesh.Vertices[i].X;
-                data.pos += (float)mesh.Vertices[i].Y;
-                data.pos += (float)mesh.Vertices[i].Z;
+                data.pos += mesh.Vertices[i].X;
+                data.pos += mesh.Vertices[i].Y;
+                data.pos += mesh.Vertices[i].Z;
 
-                data.nor += (float)mesh.Normals[i].X;
-                data.nor += (float)mesh.Normals[i].Y;
-                data.nor += (float)mesh.Normals[i].Z;
+                data.nor += mesh.Normals[i].X;
+                data.nor += mesh.Normals[i].Y;
+                data.nor += mesh.Normals[i].Z;
             }
             for (int i = 0; i < mesh.Faces.Count; i++) {
                 data.idx += (uint)mesh.Faces[i].A;
@@ -311,7 +311,7 @@ namespace TorveRa.Menu
         /// </summary>
         private Syverio.ID CreateSliderBackground(int n, int length) {
             ObjAttributes attribs = new ObjAttributes(false);
-            attribs.family = 0;
+            attribs.family = SyverioApp.FAMILY_SYVERIO;
             attribs.visible = false;
             attribs.shaded = false;
             attribs.color = new Syverio.Color() { r = 0.0f, g = 0.0f, b = 0.0f, a = 0.2f };
@@ -330,13 +330,13 @@ namespace TorveRa.Menu
 
             Syverio.MeshData data = new Syverio.MeshData();
             for (int i = 0; i < mesh.Vertices.Count; i++) {
-                data.pos += (float)mesh.Vertices[i].X;
-                data.pos += (float)mesh.Vertices[i].Y;
-                data.pos += (float)mesh.Vertices[i].Z;
+                data.pos += mesh.Vertices[i].X;
+                data.pos += mesh.Vertices[i].Y;
+                data.pos += mesh.Vertices[i].Z;
 
-                data.nor += (float)mesh.Normals[i].X;
-                data.nor += (float)mesh.Normals[i].Y;
-                data.nor += (float)mesh.Normals[i].Z;
+                data.nor += mesh.Normals[i].X;
+                data.nor += mesh.Normals[i].Y;
+                data.nor += mesh.Normals[i].Z;
             }
             for (int i = 0; i < mesh.Faces.Count; i++) {
                 data.idx += (uint)mesh.Faces[i].A;

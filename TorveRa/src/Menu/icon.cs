@@ -17,7 +17,7 @@ namespace TorveRa.Menu
         /// stateChanged is set only on a real change from an existing state; the first assignment
         /// out of NonExistent, or setting the same value, leaves it false.
         /// </summary>
-        public iconstatus status { get => _stat; set { var val = value; if (_stat != val && _stat != iconstatus.NonExistent) stateChanged = true; else stateChanged = false; _stat = val; } }
+        public iconstatus status { get => _stat; set { if (_stat != value && _stat != iconstatus.NonExistent) stateChanged = true; else stateChanged = false; _stat = value; } }
         public Tasks.IMDSK_TASK tim { get; set; }
 
         

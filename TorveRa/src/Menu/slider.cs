@@ -17,7 +17,7 @@ namespace TorveRa.Menu
         /// <summary>
         /// Same rule as icon: the first status leaving NonExistent does not count as a change.
         /// </summary>
-        public iconstatus status { get => _stat; set { var val = value; if (_stat != val && _stat != iconstatus.NonExistent) stateChanged = true; else stateChanged = false; _stat = val; } }
+        public iconstatus status { get => _stat; set { if (_stat != value && _stat != iconstatus.NonExistent) stateChanged = true; else stateChanged = false; _stat = value; } }
         public IMDSK_SLIDERTASK tim { get; set; }
 
         public double slidepos;

@@ -88,12 +88,12 @@ namespace TorveRa.Tasks
                 // The new preview is created before the old one is destroyed, so the stroke never
                 // disappears between frames.
                 SketchIdOld = SketchId;
-                ObjAttributes drawingColor = new ObjAttributes(false);
+                ObjAttributes strokeAttribs = new ObjAttributes(false);
                 // Dynamic marks the live preview. The committed copy in EndTask sets a group
                 // instead, which is what FlushTask later clears.
-                drawingColor.dynamic = true;
-                drawingColor.color = Globals.UserColor[UserID];
-                SketchId = ExtendedViewer.CreatePolyLine(PolyLine, drawingColor);
+                strokeAttribs.dynamic = true;
+                strokeAttribs.color = Globals.UserColor[UserID];
+                SketchId = ExtendedViewer.CreatePolyLine(PolyLine, strokeAttribs);
                 ExtendedViewer.DestroyObject(SketchIdOld);
             }
         }
@@ -105,10 +105,10 @@ namespace TorveRa.Tasks
             {
                 SketchIdOld = SketchId;
 
-                ObjAttributes drawingColor = new ObjAttributes(false);
-                drawingColor.group_id = Globals.getSketchGroupId(UserID);
-                drawingColor.color = Globals.UserColor[UserID];
-                SketchId = ExtendedViewer.CreatePolyLine(PolyLine, drawingColor);
+                ObjAttributes strokeAttribs = new ObjAttributes(false);
+                strokeAttribs.group_id = Globals.getSketchGroupId(UserID);
+                strokeAttribs.color = Globals.UserColor[UserID];
+                SketchId = ExtendedViewer.CreatePolyLine(PolyLine, strokeAttribs);
                 ExtendedViewer.DestroyObject(SketchIdOld);
                 
             }

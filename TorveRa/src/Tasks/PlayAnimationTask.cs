@@ -33,7 +33,7 @@ namespace TorveRa.Tasks
                 if (manager.GetMotionStudyCount() <= 0) { return; }
 
                 string[] MotionStudyNamesArr = (string[])manager.GetMotionStudyNames();
-                motion_study = (MotionStudy)manager.GetMotionStudy(MotionStudyNamesArr[0]);
+                motion_study = manager.GetMotionStudy(MotionStudyNamesArr[0]);
                 if (motion_study == null) { return; }
                 if (!motion_study.IsActive) { motion_study.Activate(); }
 

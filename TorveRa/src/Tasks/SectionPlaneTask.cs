@@ -183,15 +183,11 @@ namespace TorveRa.Tasks
             // Starts from the controller pose; only its rotation is replaced when snapping, so the
             // translation still follows the hand.
             Syverio.Transform syverio_default_pose = Helper.GetDramenixXform(xform);
-            Rhino.Geometry.Transform controller_xform = xform;
-            Vector3d plane_normal = controller_xform * new Vector3d() { X = 0, Y = -1, Z = 0 };
-            // normlen is kept before Unitize but not used; only the unit normal feeds the angle
-            // tests.
-            double normlen = plane_normal.Length;
+            Vector3d plane_normal = xform * new Vector3d() { X = 0, Y = -1, Z = 0 };
             plane_normal.Unitize();
             Syverio.Color colore = new Color() { r = 1.0f, g = 1.0f, b = 1.0f, a = 1.0f };
-            double amax;
-            int imax;
+            double minAngle;
+            int minIndex;
 
             ExtendedViewer.Notify("planenorm:" + plane_normal.X + ", " + plane_normal.Y + ", " + plane_normal.Z + " - " + Vector3d.VectorAngle(plane_normal, new Vector3d() { X = 1, Y = 0, Z = 0 }));
             var angles = new List<double>();
@@ -205,16 +201,16 @@ namespace TorveRa.Tasks
             angles.Add(Vector3d.VectorAngle(plane_normal, new Vector3d() { X = 0, Y = 0, Z = -1 }));
 
             colore = new Color() { r = 1.0f, g = 1.0f, b = 1.0f, a = 1.0f };
-            // Despite the names, amax is the smallest angle and imax its index: 0 and 1 are ±X, 2
-            // and 3 are ±Y, 4 and 5 are ±Z.
-            amax = angles.Min();
-            imax = angles.IndexOf(amax);
+            // minAngle is the smallest angle and minIndex its index: 0 and 1 are ±X, 2 and 3 are
+            // ±Y, 4 and 5 are ±Z.
+            minAngle = angles.Min();
+            minIndex = angles.IndexOf(minAngle);
 
             // 0.3 rad is about 17 degrees; above that the raw normal and a white preview are
             // returned.
-            if (amax < 0.3)
+            if (minAngle < 0.3)
             {
-                switch (imax)
+                switch (minIndex)
                 {
                     case 0:
                         syverio_default_pose.rotation.x = 0.0f;
@@ -285,11 +281,11 @@ namespace TorveRa.Tasks
             Rhino.Geometry.Transform xform = DRAMENIX_Application.AppInstance.rightControllers[UserID].CadXform;
 
             // Item1 is the preview pose, Item2 the clip normal and Item3 the colour.
-            var lol = SnapPlane(xform);
+            var snap = SnapPlane(xform);
 
-            UpdatePreview(lol.Item1, lol.Item3);
+            UpdatePreview(snap.Item1, snap.Item3);
 
-            Vector3d plane_normal = lol.Item2;
+            Vector3d plane_normal = snap.Item2;
 
             // The plane passes through the controller's world position and uses the possibly
             // snapped normal, in the user's reference system.

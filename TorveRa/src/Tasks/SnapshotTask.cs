@@ -118,12 +118,12 @@ namespace TorveRa.Tasks
             };
             for (var j = 0; j < mesh.Vertices.Count; j++)
             {
-                mesh_data.pos.Add((float)mesh.Vertices[j].X);
-                mesh_data.pos.Add((float)mesh.Vertices[j].Y);
-                mesh_data.pos.Add((float)mesh.Vertices[j].Z);
-                mesh_data.nor.Add((float)mesh.Normals[j].X);
-                mesh_data.nor.Add((float)mesh.Normals[j].Y);
-                mesh_data.nor.Add((float)mesh.Normals[j].Z);
+                mesh_data.pos.Add(mesh.Vertices[j].X);
+                mesh_data.pos.Add(mesh.Vertices[j].Y);
+                mesh_data.pos.Add(mesh.Vertices[j].Z);
+                mesh_data.nor.Add(mesh.Normals[j].X);
+                mesh_data.nor.Add(mesh.Normals[j].Y);
+                mesh_data.nor.Add(mesh.Normals[j].Z);
             }
             for (var j = 0; j < mesh.Faces.Count; j++)
             {

@@ -55,10 +55,10 @@ namespace TorveRa.Tasks
                         stdy.Activate();
                     }
 
-                    // The study is activated and calculated before Stop; the duration read here is
+                    // The study is activated and calculated before Stop; the duration is read and
                     // not used.
                     stdy.Calculate();
-                    double dur = stdy.GetDuration();
+                    stdy.GetDuration();
                 stdy.Stop();
 
 
