@@ -1,4 +1,4 @@
-// Jobs 1 and 2: the add-in as the host loads it, and the start command behind the licence check.
+// The add-in as the host loads it, and the start command behind the licence check.
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;

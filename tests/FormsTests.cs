@@ -1,4 +1,4 @@
-// Jobs 22 and 23: the Tools window and the LAN settings dialog.
+// The Tools window and the LAN settings dialog.
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;

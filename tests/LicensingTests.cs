@@ -1,4 +1,4 @@
-// Job 24: the licensing library's calls. The server refuses everything; only refusals are tested.
+// The licensing library's calls. The server refuses everything; only refusals are tested.
 using System.Collections.Generic;
 using System.IO;
 using System.Xml.Linq;

@@ -1,4 +1,4 @@
-// Job 7 (session loop: poses, menu on the left pad, cursor colour), job 8 (VR menu) and the menu's
+// The session loop (poses, menu on the left pad, cursor colour), the VR menu and the menu's
 // selection and slider rules.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Job 25: the SDK's public calls the add-in makes, through 003's API, linked to a viewer process the test starts.
+// The SDK's public calls the add-in makes, through its API, linked to a viewer process the test starts.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,4 +1,4 @@
-// Session jobs: single-user, multi-user and Unreal sessions, failed starts, the session loop, document events.
+// Sessions: single-user, multi-user and Unreal sessions, failed starts, the session loop, document events.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -170,7 +170,7 @@ namespace Tests
             }
         }
 
-        /// <summary>"document" also covers the assembly destroyed event (job 21).</summary>
+        /// <summary>"document" also covers the assembly destroyed event.</summary>
         [Theory]
         [InlineData("document")]
         [InlineData("viewer")]

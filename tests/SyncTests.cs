@@ -1,4 +1,4 @@
-// Rules the session jobs rest on: the viewer list, UpdateAll's partial updates, face colour priority, colour groups.
+// Rules the sessions rest on: the viewer list, UpdateAll's partial updates, face colour priority, colour groups.
 using System;
 using System.Collections.Generic;
 using System.Linq;

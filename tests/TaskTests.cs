@@ -1,4 +1,4 @@
-// Jobs 9-20: each task chosen through the VR menu as a user would, then driven by its own frames.
+// Each task chosen through the VR menu as a user would, then driven by its own frames.
 using System;
 using System.IO;
 using System.Linq;

@@ -21,7 +21,7 @@ namespace SyverioCore
 		public override string ToString() => $"{Kind} {Scene.Fmt(RefId)} {Scene.Fmt(State)}";
 	}
 
-	/// <summary>Read API for tests; the viewer interface of 003 writes it.</summary>
+	/// <summary>Read API for tests; the SDK's viewer interface writes it.</summary>
 	public static class Scene
 	{
 		static readonly List<SceneObject> objects = new List<SceneObject>();
