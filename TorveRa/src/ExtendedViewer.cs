@@ -223,33 +223,7 @@ namespace TorveRa
 		/// </summary>
 		public static Mesh GetRhinoMeshFromBox(BoundingBox box)
 		{
-			Mesh mesh = new Mesh();
-			mesh.Vertices.Add(box.Min.X, box.Min.Y, box.Min.Z);
-			mesh.Vertices.Add(box.Max.X, box.Min.Y, box.Min.Z);
-			mesh.Vertices.Add(box.Max.X, box.Max.Y, box.Min.Z);
-			mesh.Vertices.Add(box.Min.X, box.Max.Y, box.Min.Z);
-			mesh.Vertices.Add(box.Min.X, box.Min.Y, box.Max.Z);
-			mesh.Vertices.Add(box.Max.X, box.Min.Y, box.Max.Z);
-			mesh.Vertices.Add(box.Max.X, box.Max.Y, box.Max.Z);
-			mesh.Vertices.Add(box.Min.X, box.Max.Y, box.Max.Z);
-
-			mesh.Faces.AddFace(0, 1, 2);
-			mesh.Faces.AddFace(2, 3, 0);
-			mesh.Faces.AddFace(1, 2, 6);
-			mesh.Faces.AddFace(6, 5, 1);
-			mesh.Faces.AddFace(2, 3, 7);
-			mesh.Faces.AddFace(7, 6, 2);
-			mesh.Faces.AddFace(3, 0, 4);
-			mesh.Faces.AddFace(4, 7, 3);
-			mesh.Faces.AddFace(0, 1, 5);
-			mesh.Faces.AddFace(5, 4, 0);
-			mesh.Faces.AddFace(4, 5, 6);
-			mesh.Faces.AddFace(6, 7, 4);
-
-			// Normals must exist before conversion, since RhinoMeshToRmv reads one per vertex.
-			mesh.Normals.ComputeNormals();
-			mesh.Compact();
-			return mesh;
+			return TorveRa.Math.Helper.GetRhinoMeshFromBox(box);
 		}
 
 		public static Syverio.ID CreateMeshFromBox(BoundingBox box, ObjAttributes state, bool with_uvs = false)
